@@ -1,0 +1,7 @@
+using LitJson;
+using UnityEngine;
+
+/// <summary>
+/// Has no members, so adding it to an object does nothing by itself.
+/// </summary>
+public class NotificationManager : MonoBehaviour {}

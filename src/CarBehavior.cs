@@ -1698,7 +1698,7 @@ public class CarBehavior : MonoBehaviour
 						}
 						else
 						{
-							GameManager.Instance.guiElements.inGameView.UpdateLaps (currentLap, GameManager.Instance.selectedTrack.trackLaps);
+							GameManager.Instance.guiElements.inGameView.UpdateLaps (currentLap, GameManager.Instance.selectedTrack.trackLaps, false);
 						}
 
 						if (currentLap == GameManager.Instance.selectedTrack.trackLaps && GameManager.Instance.selectedTrack.trackLaps > 1)

@@ -15,7 +15,7 @@ public class EnvCheckCamera : MonoBehaviour {
 	
 	void BeginCheck () {
 		// Only outside Single mode; there cam stays null and the object is never hidden.
-		if( !(GameManager.Instance.currentGameMode == GameManager.GameMode.Single) ) {
+		if( !(GameManager.Instance.currentGameMode == GameManager.GameMode.SingleRace) ) {
 			cam = GameObject.Find("ChaseCamera").transform;
 		}
 		if(cam) {

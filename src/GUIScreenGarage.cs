@@ -774,7 +774,7 @@ public class GUIScreenGarage : MonoBehaviour
 
     public void FadeIn()
     {
-        if(GameManager.Instance.currentGameMode != GameManager.GameMode.MainMenu)
+        if(GameManager.Instance.currentGameMode != GameManager.GameMode.Demo)
         {
             GameManager.Instance.guiElements.effectsCheckboard.FadeIn();
             GameManager.Instance.guiElements.effectsVignette.FadeIn();
@@ -798,7 +798,7 @@ public class GUIScreenGarage : MonoBehaviour
         AkSoundEngine.PostEvent("environment_off", GameManager.Instance.gameObject);
         AkSoundEngine.PostEvent("menu_selection", GameManager.Instance.gameObject);
 
-        if(!(GameManager.Instance.currentGameMode == GameManager.GameMode.MainMenu))
+        if(!(GameManager.Instance.currentGameMode == GameManager.GameMode.Demo))
             AkSoundEngine.PostEvent("menu_start", GameManager.Instance.gameObject);
 
         GameManager.Instance.guiElements.singleRaceView.repairAnimator.DoFadeOut();
@@ -845,7 +845,7 @@ public class GUIScreenGarage : MonoBehaviour
     {
         AkSoundEngine.PostEvent("click_play", GameManager.Instance.gameObject);
 
-        if(GameManager.Instance.currentGameMode != GameManager.GameMode.MainMenu)
+        if(GameManager.Instance.currentGameMode != GameManager.GameMode.Demo)
         {
             GameManager.Instance.guiElements.effectsCheckboard.FadeOut();
             GameManager.Instance.guiElements.effectsVignette.FadeOut();
@@ -860,7 +860,7 @@ public class GUIScreenGarage : MonoBehaviour
 
         AkSoundEngine.PostEvent("menu_main", GameManager.Instance.gameObject);
 
-        if(!(GameManager.Instance.currentGameMode == GameManager.GameMode.MainMenu))
+        if(!(GameManager.Instance.currentGameMode == GameManager.GameMode.Demo))
             AkSoundEngine.PostEvent("menu_end", GameManager.Instance.gameObject);
 
         AkSoundEngine.PostEvent("environment_on", GameManager.Instance.gameObject);

@@ -989,7 +989,7 @@ public class GUIScreenShop : MonoBehaviour
 			prizeValue.text = string.Empty;
 			if (ObscuredPrefs.GetInt("tutorial_shop") == 1) ForceOpenShop();
 		}
-		if (GameManager.Instance.currentGameMode != GameManager.GameMode.Beginner)
+		if (GameManager.Instance.currentGameMode != GameManager.GameMode.Tutorial)
 		{
 			GameManager.Instance.guiElements.effectsCheckboard.FadeIn();
 			GameManager.Instance.guiElements.effectsVignette.FadeIn();
@@ -1018,7 +1018,7 @@ public class GUIScreenShop : MonoBehaviour
 		AkSoundEngine.PostEvent("environment_off", GameManager.Instance.gameObject);
 		AkSoundEngine.PostEvent("menu_slot", GameManager.Instance.gameObject);
 		AkSoundEngine.PostEvent("slot_handle_start", GameManager.Instance.gameObject);
-		if (GameManager.Instance.currentGameMode != GameManager.GameMode.Beginner) AkSoundEngine.PostEvent("menu_start", GameManager.Instance.gameObject);
+		if (GameManager.Instance.currentGameMode != GameManager.GameMode.Tutorial) AkSoundEngine.PostEvent("menu_start", GameManager.Instance.gameObject);
 		InvokeRepeating("CycleArrows", 0.0f, 0.2f);
 		// activate darken material after a sec
 		Invoke("EnableTutorialDarken", 0.5f);
@@ -1054,7 +1054,7 @@ public class GUIScreenShop : MonoBehaviour
 		AkSoundEngine.PostEvent("environment_off", GameManager.Instance.gameObject);
 		AkSoundEngine.PostEvent("menu_slot", GameManager.Instance.gameObject);
 		AkSoundEngine.PostEvent("slot_handle_start", GameManager.Instance.gameObject);
-		if (GameManager.Instance.currentGameMode != GameManager.GameMode.Beginner) AkSoundEngine.PostEvent("menu_start", GameManager.Instance.gameObject);
+		if (GameManager.Instance.currentGameMode != GameManager.GameMode.Tutorial) AkSoundEngine.PostEvent("menu_start", GameManager.Instance.gameObject);
 		InvokeRepeating("CycleArrows", 0.0f, 0.2f);
 		
 		// if first time player has not opened shop, show tutorial over shop
@@ -1080,7 +1080,7 @@ public class GUIScreenShop : MonoBehaviour
 		// kill arrow cycles
 		CancelInvoke("CycleArrows");
 		AkSoundEngine.PostEvent("menu_main", GameManager.Instance.gameObject);
-		if (GameManager.Instance.currentGameMode != GameManager.GameMode.Beginner) AkSoundEngine.PostEvent("menu_end", GameManager.Instance.gameObject);
+		if (GameManager.Instance.currentGameMode != GameManager.GameMode.Tutorial) AkSoundEngine.PostEvent("menu_end", GameManager.Instance.gameObject);
 		// Returns to the page that opened the shop if one was passed in; otherwise restores the
 		// main menu state.
 		if (previousOpenedPage) 
@@ -1092,7 +1092,7 @@ public class GUIScreenShop : MonoBehaviour
 		{
 			AkSoundEngine.PostEvent("environment_on", GameManager.Instance.gameObject);
 			GameManager.Instance.EnableShadows();
-			if (GameManager.Instance.currentGameMode != GameManager.GameMode.Beginner)
+			if (GameManager.Instance.currentGameMode != GameManager.GameMode.Tutorial)
 			{
 				GameManager.Instance.guiElements.effectsCheckboard.FadeOut();
 				GameManager.Instance.guiElements.effectsVignette.FadeOut();

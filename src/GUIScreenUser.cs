@@ -296,7 +296,7 @@ public class GUIScreenUser : MonoBehaviour {
 
 	public float CalculatePlayerPerformance(bool setArrow){
 		string performance = ObscuredPrefs.GetString("user_lastRaces");
-		if(GameManager.Instance.currentGameMode == GameManager.GameMode.Single) GameManager.Instance.Log("Reading performance list: "+performance+".");
+		if(GameManager.Instance.currentGameMode == GameManager.GameMode.SingleRace) GameManager.Instance.Log("Reading performance list: "+performance+".");
 
 		string[] singlePerformance = performance.Split(',');
 		float value = 0f;
@@ -537,7 +537,7 @@ public class GUIScreenUser : MonoBehaviour {
 		AkSoundEngine.PostEvent ("environment_off", GameManager.Instance.gameObject);
 		AkSoundEngine.PostEvent ("menu_selection", GameManager.Instance.gameObject);
 
-		if(GameManager.Instance.currentGameMode != GameManager.GameMode.Single) AkSoundEngine.PostEvent ("menu_start", GameManager.Instance.gameObject);
+		if(GameManager.Instance.currentGameMode != GameManager.GameMode.SingleRace) AkSoundEngine.PostEvent ("menu_start", GameManager.Instance.gameObject);
 
 		if(ObscuredPrefs.GetInt ("tutorial_user") == 0){
 			StartCoroutine("FirstAccess");
@@ -608,7 +608,7 @@ public class GUIScreenUser : MonoBehaviour {
 		FadeOut();
 
 		AkSoundEngine.PostEvent ("menu_main", GameManager.Instance.gameObject);
-		if(GameManager.Instance.currentGameMode != GameManager.GameMode.Single) AkSoundEngine.PostEvent ("menu_end", GameManager.Instance.gameObject);
+		if(GameManager.Instance.currentGameMode != GameManager.GameMode.SingleRace) AkSoundEngine.PostEvent ("menu_end", GameManager.Instance.gameObject);
 
 		AkSoundEngine.PostEvent ("environment_on", GameManager.Instance.gameObject);
 	}

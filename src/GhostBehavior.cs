@@ -77,8 +77,8 @@ public class GhostBehavior : MonoBehaviour
 			return;
 		}
 		
-		// No ghost exists in FreeRoam or Simulation, so StartGhost is never reached there.
-		if (GameManager.Instance.currentGameMode == GameManager.GameMode.FreeRoam || GameManager.Instance.currentGameMode == GameManager.GameMode.Simulation)
+		// No ghost exists in Demo or Simulation, so StartGhost is never reached there.
+		if (GameManager.Instance.currentGameMode == GameManager.GameMode.Demo || GameManager.Instance.currentGameMode == GameManager.GameMode.Simulation)
 		{
 			Destroy (gameObject);
 			return;

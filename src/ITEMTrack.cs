@@ -32,6 +32,8 @@ public class ITEMTrack : MonoBehaviour {
 	public ObscuredInt trackNumber = 1;
 	public ObscuredInt trackSequential = 1;
 	public ObscuredInt trackLaps = 3;
+	// Lap counts with a name: one lap on an open (point-to-point) track.
+	public static class TrackLaps { public const int OneLapOneWay = 1; }
 	public ObscuredInt trackOpponents = 3;
 	public ObscuredInt trackMusic = 0;
 	public ObscuredInt trackAmbient = 0;

@@ -254,10 +254,10 @@ public class LogManager : MonoBehaviour {
 
 	/// <summary>
 	/// Called every 60 seconds, starting 5 seconds after Awake; it does nothing unless the game
-	/// mode is Racing.
+	/// mode is SingleRace.
 	/// </summary>
 	public void SendLogsFromQueue() {
-		if(GameManager.Instance.currentGameMode != GameMode.Racing) return;
+		if(GameManager.Instance.currentGameMode != GameManager.GameMode.SingleRace) return;
 		StartCoroutine("DoSendLogsFromQueue");
 	}
 

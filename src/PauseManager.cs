@@ -51,9 +51,9 @@ public class PauseManager : MonoBehaviour {
 			return;
 		}
 
-		// Escape toggles pause outside Normal mode, only when no input blocker is active and the
+		// Escape toggles pause outside the tutorial, only when no input blocker is active and the
 		// pause view animation is idle.
-		if (GameManager.Instance.currentGameMode != GameManager.GameMode.Normal && Input.GetKeyDown(KeyCode.Escape) && canPause && !GameManager.Instance.guiElements.inputBlocker.activeSelf) {
+		if (GameManager.Instance.currentGameMode != GameManager.GameMode.Tutorial && Input.GetKeyDown(KeyCode.Escape) && canPause && !GameManager.Instance.guiElements.inputBlocker.activeSelf) {
 			if (isPaused && GameManager.Instance.guiElements.pauseView.animator.gameObject.activeInHierarchy && GameManager.Instance.guiElements.pauseView.animator.animStatus == GUIAnimator.AnimStatus.IdleTarget) {
 				 GameManager.Instance.guiElements.pauseView.SelectContinue();
 			}

@@ -406,7 +406,7 @@ public class RaceManager : MonoBehaviour
 
             obstacleHandler = gameObject.AddComponent<ObstaclesManager>();
             obstacleHandler.InitGroup((int)GameManager.Instance.currentLocalChallenge.type, (int)GameManager.Instance.currentLocalChallenge.obstacle, firstPerson, hasRain);
-            ghost.InitGhost(GhostBehavior.GhostMode.Rival, GameManager.Instance.guiElements.challengeDetailView.P2_avatar.texture, (string)GameManager.Instance.currentLocalChallenge.ghostOpponent);
+            ghost.InitGhost(GhostBehavior.GhostMode.Rival, (Texture2D)GameManager.Instance.guiElements.challengeDetailView.P2_avatar.texture, (string)GameManager.Instance.currentLocalChallenge.ghostOpponent);
         }
         else if (GameManager.Instance.currentGameMode == GameManager.GameMode.Tournament)
         {

@@ -1,0 +1,154 @@
+// The start's track scene placeholder, one for every track id ("*"): only what the code finds by name
+// (InitRacetrack, cameras, LightingManager, StartGrid, TrackSpline, Ghost, finish points, Racetrack), a plain
+// oval spline of about 120 x 60 units at y = 0, a road box under it, a lap line and a few waypoints.
+using UnityEngine;
+
+public static class TrackScene
+{
+    const float A = 60f, B = 30f;   // half axes of the oval (x, z)
+    const int Nodes = 12;
+    static Spline spline;
+
+    public static void Build()
+    {
+        Boot.Roots.RemoveAll(r => !r);
+
+        // Racing line: counter-clockwise seen from above, t = 0 at (A, 0, 0) heading +z (outside is on the right).
+        GameObject line = Boot.Root("TrackSpline");
+        spline = line.AddComponent<Spline>();
+        for (int i = 0; i < Nodes; i++)
+        {
+            float a = 2 * Mathf.PI * i / Nodes;
+            GameObject node = Boot.NewChild(line.transform, "Node_" + i);
+            node.transform.position = new Vector3(A * Mathf.Cos(a), 0, B * Mathf.Sin(a));
+            spline.splineNodesArray.Add(node.AddComponent<SplineNode>());
+        }
+        spline.UpdateSpline();
+
+        // Ground: Racetrack with its env_def terrain (renderer with a texture) and the road box (layer 10, top at y = 0).
+        GameObject track = Boot.Root("Racetrack");
+        GameObject env = Boot.NewChild(track.transform, "x_env_def");
+        env.AddComponent<MeshFilter>();
+        env.AddComponent<MeshRenderer>().sharedMaterial = new Material { name = "x_env_def", mainTexture = new Texture2D(256, 256) };
+        GameObject road = Boot.NewChild(track.transform, "Road");
+        road.layer = 10;
+        var box = road.AddComponent<BoxCollider>();
+        box.center = new Vector3(0, -0.5f, 0);
+        box.size = new Vector3(4 * A, 1, 5 * B);
+
+        // Lap line across the track at t = 0 (layer 12) and waypoints along it (layer 8), all triggers.
+        Trigger("LapLine", 0f, 12).size = new Vector3(14, 4, 0.5f);
+        for (int i = 1; i < 4; i++)
+        {
+            BoxCollider w = Trigger("Waypoint_" + i, i / 4f, 8);
+            w.size = new Vector3(14, 4, 1);
+            var wp = (TrackWaypoint)Boot.AddComp(w.gameObject, typeof(TrackWaypoint), 1);
+            wp.firstLane = CarPivot.LaneType.Center;
+            wp.secondLane = CarPivot.LaneType.Center;
+        }
+
+        // Cameras: both start inactive, InitRacetrack keeps the one of the mode.
+        GameObject chase = Boot.Root("ChaseCamera");
+        chase.SetActive(false);
+        GameObject chaseCam = Boot.NewChild(chase.transform, "Main Camera");
+        chaseCam.AddComponent<Camera>();
+        var cc = chase.AddComponent<ChaseCamera>();
+        cc.cam = chaseCam.transform;
+        Boot.Wire(cc, cc, 1);
+
+        GameObject demo = Boot.Root("DemoCamera");
+        demo.SetActive(false);
+        GameObject spots = Boot.Root("DemoCameraPositions");
+        var dc = (DemoCamera)Boot.AddComp(demo, typeof(DemoCamera), 1);
+        dc.camPositions = new Transform[3];
+        Vector3[] at = { new Vector3(0, 40, -90), new Vector3(95, 30, 10), new Vector3(-95, 35, -10) };
+        for (int i = 0; i < 3; i++)
+        {
+            Transform t = Boot.NewChild(spots.transform, "CamPosition_" + i).transform;
+            t.position = at[i];
+            t.LookAt(Vector3.zero);
+            dc.camPositions[i] = t;
+        }
+
+        GameObject init = Boot.Root("InitRacetrack");
+        var ir = init.AddComponent<InitRacetrack>();
+        ir.chaseCamera = chase;
+        ir.demoCamera = demo;
+
+        GameObject lights = Boot.Root("LightingManager");
+        GameObject sun = Boot.NewChild(lights.transform, "Sunlight");
+        var lm = lights.AddComponent<LightingManager>();
+        lm.sunLight = sun.AddComponent<Light>();
+        Boot.Wire(lm, lm, 1);
+
+        Boot.Root("AudioListener");
+
+        // Start grid: 5 slots just before the lap line, two lanes; the vehicle prefab; the finish stage.
+        GameObject grid = Boot.Root("StartGrid");
+        var rm = grid.AddComponent<RaceManager>();
+        rm.startPositions = new GameObject[5];
+        for (int i = 0; i < 5; i++)
+        {
+            float t = i == 0 ? 0.985f : 0.985f - 0.015f * (i - 1);
+            float side = i == 0 ? 0 : (i % 2 == 1 ? -2.4f : 2.4f);
+            rm.startPositions[i] = Place(Boot.NewChild(grid.transform, "StartPosition_" + i), t, side, 0);
+        }
+        Boot.NewChild(grid.transform, "FinishStage");
+        Boot.Wire(rm, rm, 1);
+
+        // Finish area past the line, the finish camera beside it, the demo cars' respawn point.
+        for (int i = 1; i <= 4; i++) Place(Boot.Root("EndPosition_" + i), 0.04f + 0.015f * (i - 1), 0, 0);
+        GameObject finishCam = Place(Boot.Root("CameraFinish"), 0.06f, 15, 8);
+        finishCam.transform.LookAt(GameObject.Find("EndPosition_1").transform);
+        Place(Boot.Root("Position_0"), 0.02f, 0, 0);
+
+        GameObject ghost = Boot.Root("Ghost");
+        Boot.AddComp(ghost, typeof(GhostBehavior), 1);
+    }
+
+    /// <summary>An object on the racing line at t, moved sideways (right of the heading) and up, facing along it.</summary>
+    static GameObject Place(GameObject go, float t, float side, float up)
+    {
+        Quaternion rotation = spline.GetOrientationOnSpline(t);
+        go.transform.position = spline.GetPositionOnSpline(t) + rotation * Vector3.right * side + Vector3.up * up;
+        go.transform.rotation = rotation;
+        return go;
+    }
+
+    static BoxCollider Trigger(string name, float t, int layer)
+    {
+        GameObject go = Place(Boot.Root(name), t, 0, 0);
+        go.layer = layer;
+        var box = go.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.center = new Vector3(0, 1, 0);
+        return box;
+    }
+
+    /// <summary>The vehicle prefab asset (RaceManager.vehicle): CarBehavior, CarPivot, CarPerformance, Rigidbody, tag "Car";
+    /// child Car_Collider (collider, layer 13) with the PRT_Drift/Dust/Spark particles and four skid mark emitters.</summary>
+    public static GameObject Vehicle()
+    {
+        GameObject v = Boot.Asset("Vehicle", "Car_Collider:MeshCollider;Car_Collider/PRT_Drift:ParticleSystem;Car_Collider/PRT_Dust:ParticleSystem;Car_Collider/PRT_Spark:ParticleSystem");
+        if (v.GetComponent<CarBehavior>() != null) return v;
+        v.tag = "Car";
+        var body = v.AddComponent<Rigidbody>();
+        body.drag = 0.2f;
+        GameObject collider = v.transform.FindChild("Car_Collider").gameObject;
+        collider.layer = 13;
+        collider.GetComponent<MeshCollider>().size = new Vector3(1.8f, 1f, 3.6f);
+        var emitters = new GameObject[4];
+        for (int i = 0; i < 4; i++)
+        {
+            emitters[i] = Boot.Path(collider, "Skidmark_" + i);
+            emitters[i].transform.localPosition = new Vector3(i % 2 == 0 ? -0.8f : 0.8f, 0.05f, i < 2 ? 1.3f : -1.3f);
+            Boot.AddComp(emitters[i], typeof(CarSkidmark), 2);
+        }
+        var car = v.AddComponent<CarBehavior>();
+        car.skidmarkEmitters = emitters;
+        v.AddComponent<CarPivot>();
+        v.AddComponent<CarPerformance>();
+        Boot.Wire(car, car, 1);
+        return v;
+    }
+}

@@ -42,7 +42,7 @@ public static class Boot
     };
 
     /// <summary>Fields set at run time by the code: left alone.</summary>
-    static readonly HashSet<string> skip = new HashSet<string> { "ChaseCamera.carScript" };
+    static readonly HashSet<string> skip = new HashSet<string> { "ChaseCamera.carScript", "CarSkidmark.trailParent" };
 
     /// <summary>Array fields whose code needs elements: how many.</summary>
     static readonly Dictionary<string, int> counts = new Dictionary<string, int>
@@ -54,7 +54,7 @@ public static class Boot
         { "AvatarManager.fakeRollerAvatars", 5 },
     };
 
-    /// <summary>Where a field's new child goes instead (path under the owner's AnimationHandle or object).</summary>
+    /// <summary>Where a field's new child goes instead: path under the owner's AnimationHandle or object ("/...": under its root).</summary>
     static readonly Dictionary<string, string> parents = new Dictionary<string, string>
     {
         { "GuiElements.betaText", "BetaGroup" },
@@ -65,6 +65,13 @@ public static class Boot
         { "INFO_TextImage.image", "imageObject" }, { "INFO_TextImage.buttonText", "buttonObject" },
         { "GUIScreenChallengeDetail.fakeAvatar", "avatarRoller" }, { "GUIScreenChallengeDetail.realAvatar", "avatarRoller" },
         { "GUIScreenRace.entryPlayerTime", "entryPlayer" }, { "GUIScreenChallengeDetail.P2_username", "P2_usernameContainer" },
+        { "GUILoading.SortTop", "/" }, { "GUILoading.SortBottom", "/" }, { "GUIScrollerSelectScenery.unlockBubble", "Content" },
+        { "GUIScrollerSelectTrack.unlockBubbleCircuit", "tracksCircuit/scrollerCircuit" }, { "GUIScrollerSelectTrack.unlockBubbleCountry", "tracksCountry/scrollerCountry" },
+        { "GUIScrollerSelectTrack.unlockBubbleCoast", "tracksCoast/scrollerCoast" }, { "GUIScrollerSelectTrack.unlockBubbleDesert", "tracksDesert/scrollerDesert" },
+        { "GUIScrollerSelectTrack.unlockBubbleMountain", "tracksMountain/scrollerMountain" },
+        { "GUIScrollerSelectTrack.scrollerCircuit", "tracksCircuit" }, { "GUIScrollerSelectTrack.scrollerCountry", "tracksCountry" },
+        { "GUIScrollerSelectTrack.scrollerCoast", "tracksCoast" }, { "GUIScrollerSelectTrack.scrollerDesert", "tracksDesert" },
+        { "GUIScrollerSelectTrack.scrollerMountain", "tracksMountain" },
         { "GUIBarTop.fuelTimers", "FuelTimer" }, { "GUIBarTop.halfTimeTimers", "HalfTimeTimer" },
         { "GUICustomizablePopup.leftButton", "Left" }, { "GUICustomizablePopup.leftTextObject", "Left/leftButton" },
         { "GUICustomizablePopup.centerButton", "Center" }, { "GUICustomizablePopup.centerTextObject", "Center/centerButton" },
@@ -98,6 +105,11 @@ public static class Boot
         { "GUIScreenGarage.gripEnergy", "15*vial:Image;15*vial/fill:Image" }, { "GUIScreenGarage.suspEnergy", "15*vial:Image;15*vial/fill:Image" },
         { "GUIScreenGarage.brakeEnergy", "15*vial:Image;15*vial/fill:Image" }, { "GUIScreenGarage.accelEnergy", "15*vial:Image;15*vial/fill:Image" },
         { "GUIScreenGarage.speedEnergy", "15*vial:Image;15*vial/fill:Image" },
+        { "GUIScreenGarage.gripAdd", ":Image;button:Button" }, { "GUIScreenGarage.suspAdd", ":Image;button:Button" },
+        { "GUIScreenGarage.brakeAdd", ":Image;button:Button" }, { "GUIScreenGarage.accelAdd", ":Image;button:Button" },
+        { "GUIScreenGarage.speedAdd", ":Image;button:Button" }, { "GUIScreenGarage.gripSubtract", ":Image;button:Button" },
+        { "GUIScreenGarage.suspSubtract", ":Image;button:Button" }, { "GUIScreenGarage.brakeSubtract", ":Image;button:Button" },
+        { "GUIScreenGarage.accelSubtract", ":Image;button:Button" }, { "GUIScreenGarage.speedSubtract", ":Image;button:Button" },
         { "PlayerMark.label", ":MeshRenderer" }, { "PlayerMark.avatarObject", ":MeshRenderer" },
         { "CarBehavior.carShadow", ":MeshRenderer" },
     };
@@ -201,10 +213,17 @@ public static class Boot
         var scrollers = new[] { st.scrollerCircuit, st.scrollerCountry, st.scrollerDesert, st.scrollerCoast, st.scrollerMountain };
         for (int i = 0; i < 5; i++)
         {
-            scrollers[i].transform.SetParent(groups[i].transform, false);
             groups[i].GetComponent<GUISnapScroller>().group = scrollers[i].transform;
             groups[i].GetComponent<ScrollRect>().content = (RectTransform)scrollers[i].transform;
         }
+        var bubbles = new[] { st.unlockBubbleCircuit, st.unlockBubbleCountry, st.unlockBubbleDesert, st.unlockBubbleCoast, st.unlockBubbleMountain };
+        for (int i = 0; i < 5; i++)
+        {
+            bubbles[i].mode = ITEMUnlock.Mode.Tracks;
+            bubbles[i].sceneryID = new[] { 100, 200, 400, 300, 500 }[i];
+            bubbles[i].scroller = groups[i].GetComponent<GUISnapScroller>();
+        }
+        g.scrollerSelectScenery.unlockBubble.scroller = list.sceneryScroller.transform.parent.GetComponent<GUISnapScroller>();
         list.circuitScroller = st.scrollerCircuit; list.countryScroller = st.scrollerCountry; list.desertScroller = st.scrollerDesert;
         list.coastScroller = st.scrollerCoast; list.mountainScroller = st.scrollerMountain;
         var sprites = new List<Sprite>();
@@ -265,17 +284,25 @@ public static class Boot
         for (Type t = o.GetType(); t != null && t.Assembly == game; t = t.BaseType)
             foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
             {
-                bool serialized = f.IsPublic ? !f.IsDefined(typeof(HideInInspector), false) : f.IsDefined(typeof(SerializeField), false);
-                if (!serialized || f.IsInitOnly || f.IsNotSerialized) continue;
+                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                 string key = t.Name + "." + f.Name;
                 Type ft = f.FieldType;
                 object cur = f.GetValue(o);
                 Func<object> make;
                 if (skip.Contains(key)) continue;
+                // Hidden fields are serialized too, but hold no references: only empty arrays, lists, strings, holders.
+                if (f.IsDefined(typeof(HideInInspector), false))
+                {
+                    if (cur == null && (ft.IsArray || ft == typeof(string) || ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)))
+                        f.SetValue(o, ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : ft == typeof(string) ? "" : Activator.CreateInstance(ft));
+                    else if (cur == null && ft.IsClass && ft.Assembly == game && ft.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(ft))
+                        f.SetValue(o, Activator.CreateInstance(ft));
+                    continue;
+                }
                 if (values.TryGetValue(key, out make)) f.SetValue(o, Convert(make(), ft));
-                else if (prefabs.TryGetValue(key, out make)) { if (!(cur as Object) && !(cur is Array)) f.SetValue(o, make()); }
+                else if (prefabs.TryGetValue(key, out make)) { if (!(cur as Object) && !(cur is Array && ((Array)cur).Length > 0)) f.SetValue(o, make()); }
                 else if (typeof(Object).IsAssignableFrom(ft)) { if (!(cur as Object)) f.SetValue(o, Make(owner, ft, f.Name, key, depth)); }
-                else if (ft.IsArray && cur == null)
+                else if (ft.IsArray && (cur == null || ((Array)cur).Length == 0))
                 {
                     int n;
                     counts.TryGetValue(key, out n);
@@ -283,7 +310,8 @@ public static class Boot
                     for (int i = 0; i < n; i++) a.SetValue(Make(owner, ft.GetElementType(), f.Name + i, key, depth), i);
                     f.SetValue(o, a);
                 }
-                else if (ft == typeof(string) && cur == null) f.SetValue(o, "");
+                else if (cur == null && (ft == typeof(string) || ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)))
+                    f.SetValue(o, ft == typeof(string) ? "" : Activator.CreateInstance(ft));
                 else if (ft.IsClass && ft.Assembly == game && ft.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(ft))
                 {
                     if (cur == null) f.SetValue(o, cur = Activator.CreateInstance(ft));
@@ -319,7 +347,12 @@ public static class Boot
     {
         Transform at = owner.transform.FindChild("AnimationHandle") ?? owner.transform;
         string p;
-        if (parents.TryGetValue(key, out p)) at = Path(at.gameObject, p).transform;
+        if (parents.TryGetValue(key, out p))
+        {
+            if (p.StartsWith("/")) for (at = owner.transform; at.parent != null && at.parent != PlayerLoop.AssetRoot; at = at.parent) { }
+            p = p.TrimStart('/');
+            if (p != "") at = Path(at.gameObject, p).transform;
+        }
         Transform t = Named(owner.transform, name);
         GameObject go = t != null ? t.gameObject : NewChild(at, name);
         string spec;

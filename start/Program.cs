@@ -24,7 +24,12 @@ public static class Program
             Console.WriteLine("> " + line);
             if (line == "quit") break;
             try { Run(line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)); }
-            catch (Exception e) { Console.WriteLine("error: " + (e.InnerException ?? e).Message); }
+            catch (Exception e)
+            {
+                e = e.InnerException ?? e;
+                string at = (e.StackTrace ?? "").Split('\n')[0].Trim();
+                Console.WriteLine("error: " + e.Message + (e is ArgumentException || at == "" ? "" : " (" + at + ")"));
+            }
             Console.Out.Flush();
         }
         if (Boot.Server != null) Boot.Server.Stop();
@@ -59,9 +64,6 @@ public static class Program
             case "set":
                 Set(Find(w[1]), w[2], string.Join(" ", w.Skip(3)));
                 PlayerLoop.Frame();
-                break;
-            case "tree":
-                Tree(Find(w[1]).transform, "");
                 break;
             default:
                 throw new ArgumentException("unknown command '" + w[0] + "'");
@@ -100,12 +102,6 @@ public static class Program
     {
         all.Add(t.gameObject);
         foreach (Transform c in t) Walk(c, all);
-    }
-
-    static void Tree(Transform t, string indent)
-    {
-        Console.WriteLine(indent + t.name + " " + t.position + (t.gameObject.activeSelf ? "" : " (off)") + (t.GetComponent<GUIAnimator>() != null ? " " + t.GetComponent<GUIAnimator>().animStatus : "") + " [" + string.Join(",", t.gameObject.AllComponents().Select(c => c.GetType().Name)) + "]");
-        foreach (Transform c in t) Tree(c, indent + "  ");
     }
 
     /// <summary>The screen: every active Text under the object, in hierarchy order, as "name: text".</summary>

@@ -1,29 +1,36 @@
 // The start's track scene placeholder, one for every track id ("*"): only what the code finds by name
 // (InitRacetrack, cameras, LightingManager, StartGrid, TrackSpline, Ghost, finish points, Racetrack), a plain
-// oval spline of about 120 x 60 units at y = 0, a road box under it, a lap line and a few waypoints.
+// 2:1 oval spline at y = 0, a road box under it, a lap line and a few waypoints. The oval is sized so that a
+// lap at top speed (80) still takes the selected track's minimum valid time / laps (else the race counts as
+// cheating): about 320 x 160 for track 101.
 using UnityEngine;
 
 public static class TrackScene
 {
-    const float A = 60f, B = 30f;   // half axes of the oval (x, z)
     const int Nodes = 12;
     static Spline spline;
+    static float length;
 
     public static void Build()
     {
         Boot.Roots.RemoveAll(r => !r);
 
-        // Racing line: counter-clockwise seen from above, t = 0 at (A, 0, 0) heading +z (outside is on the right).
+        // Racing line: counter-clockwise seen from above, t = 0 halfway along a straight side at (0, 0, -B), heading +x
+        // (the outside is on the right).
+        ITEMTrack selected = GameManager.Instance != null ? GameManager.Instance.selectedTrack : null;
+        float lapTime = selected != null ? selected.minimumValidTime / Mathf.Max(1, (int)selected.trackLaps) : 25f / 3;
+        float A = 80f * 1.15f * lapTime / 4.844f, B = A / 2;   // an ellipse's perimeter is about 4.844 A when B = A / 2
         GameObject line = Boot.Root("TrackSpline");
         spline = line.AddComponent<Spline>();
         for (int i = 0; i < Nodes; i++)
         {
-            float a = 2 * Mathf.PI * i / Nodes;
+            float a = 2 * Mathf.PI * i / Nodes - Mathf.PI / 2;
             GameObject node = Boot.NewChild(line.transform, "Node_" + i);
             node.transform.position = new Vector3(A * Mathf.Cos(a), 0, B * Mathf.Sin(a));
             spline.splineNodesArray.Add(node.AddComponent<SplineNode>());
         }
         spline.UpdateSpline();
+        length = spline.Length;
 
         // Ground: Racetrack with its env_def terrain (renderer with a texture) and the road box (layer 10, top at y = 0).
         GameObject track = Boot.Root("Racetrack");
@@ -36,12 +43,13 @@ public static class TrackScene
         box.center = new Vector3(0, -0.5f, 0);
         box.size = new Vector3(4 * A, 1, 5 * B);
 
-        // Lap line across the track at t = 0 (layer 12) and waypoints along it (layer 8), all triggers.
-        Trigger("LapLine", 0f, 12).size = new Vector3(14, 4, 0.5f);
+        // Lap line across the track at t = 0, wide enough for cars drifting out (layer 12), and waypoints along it
+        // (layer 8), all triggers.
+        Trigger("LapLine", 0, 12).size = new Vector3(B, 4, 0.5f);
         for (int i = 1; i < 4; i++)
         {
-            BoxCollider w = Trigger("Waypoint_" + i, i / 4f, 8);
-            w.size = new Vector3(14, 4, 1);
+            BoxCollider w = Trigger("Waypoint_" + i, length * i / 4, 8);
+            w.size = new Vector3(30, 4, 1);
             var wp = (TrackWaypoint)Boot.AddComp(w.gameObject, typeof(TrackWaypoint), 1);
             wp.firstLane = CarPivot.LaneType.Center;
             wp.secondLane = CarPivot.LaneType.Center;
@@ -61,7 +69,7 @@ public static class TrackScene
         GameObject spots = Boot.Root("DemoCameraPositions");
         var dc = (DemoCamera)Boot.AddComp(demo, typeof(DemoCamera), 1);
         dc.camPositions = new Transform[3];
-        Vector3[] at = { new Vector3(0, 40, -90), new Vector3(95, 30, 10), new Vector3(-95, 35, -10) };
+        Vector3[] at = { new Vector3(0, 40, -1.5f * B), new Vector3(1.3f * A, 30, 10), new Vector3(-1.3f * A, 35, -10) };
         for (int i = 0; i < 3; i++)
         {
             Transform t = Boot.NewChild(spots.transform, "CamPosition_" + i).transform;
@@ -83,41 +91,42 @@ public static class TrackScene
 
         Boot.Root("AudioListener");
 
-        // Start grid: 5 slots just before the lap line, two lanes; the vehicle prefab; the finish stage.
+        // Start grid: 5 slots just before the lap line (slot 0 alone, 1-4 in two lanes); the vehicle prefab; the finish stage.
         GameObject grid = Boot.Root("StartGrid");
         var rm = grid.AddComponent<RaceManager>();
         rm.startPositions = new GameObject[5];
         for (int i = 0; i < 5; i++)
         {
-            float t = i == 0 ? 0.985f : 0.985f - 0.015f * (i - 1);
             float side = i == 0 ? 0 : (i % 2 == 1 ? -2.4f : 2.4f);
-            rm.startPositions[i] = Place(Boot.NewChild(grid.transform, "StartPosition_" + i), t, side, 0);
+            rm.startPositions[i] = Place(Boot.NewChild(grid.transform, "StartPosition_" + i), i == 0 ? -5 : -5 - 6 * (i - 1), side, 0);
         }
         Boot.NewChild(grid.transform, "FinishStage");
         Boot.Wire(rm, rm, 1);
 
         // Finish area past the line, the finish camera beside it, the demo cars' respawn point.
-        for (int i = 1; i <= 4; i++) Place(Boot.Root("EndPosition_" + i), 0.04f + 0.015f * (i - 1), 0, 0);
-        GameObject finishCam = Place(Boot.Root("CameraFinish"), 0.06f, 15, 8);
+        for (int i = 1; i <= 4; i++) Place(Boot.Root("EndPosition_" + i), 40 + 8 * (i - 1), 0, 0);
+        GameObject finishCam = Place(Boot.Root("CameraFinish"), 55, 15, 8);
         finishCam.transform.LookAt(GameObject.Find("EndPosition_1").transform);
-        Place(Boot.Root("Position_0"), 0.02f, 0, 0);
+        Place(Boot.Root("Position_0"), 15, 0, 0);
 
         GameObject ghost = Boot.Root("Ghost");
         Boot.AddComp(ghost, typeof(GhostBehavior), 1);
     }
 
-    /// <summary>An object on the racing line at t, moved sideways (right of the heading) and up, facing along it.</summary>
-    static GameObject Place(GameObject go, float t, float side, float up)
+    /// <summary>An object on the racing line, that many units past the lap line (before it when negative), moved
+    /// sideways (right of the heading) and up, facing along it.</summary>
+    static GameObject Place(GameObject go, float distance, float side, float up)
     {
+        float t = Mathf.Repeat(distance / length, 1);
         Quaternion rotation = spline.GetOrientationOnSpline(t);
         go.transform.position = spline.GetPositionOnSpline(t) + rotation * Vector3.right * side + Vector3.up * up;
         go.transform.rotation = rotation;
         return go;
     }
 
-    static BoxCollider Trigger(string name, float t, int layer)
+    static BoxCollider Trigger(string name, float distance, int layer)
     {
-        GameObject go = Place(Boot.Root(name), t, 0, 0);
+        GameObject go = Place(Boot.Root(name), distance, 0, 0);
         go.layer = layer;
         var box = go.AddComponent<BoxCollider>();
         box.isTrigger = true;

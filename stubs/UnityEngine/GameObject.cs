@@ -58,6 +58,7 @@ namespace UnityEngine
         {
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
+            if (type.Assembly != typeof(Object).Assembly) Object.InitSerialized(c);
             components.Add(c);
             var mb = c as MonoBehaviour;
             if (mb != null) PlayerLoop.behaviours.Add(mb);

@@ -144,6 +144,21 @@ namespace UnityEngine
             return list;
         }
 
+        /// <summary>As Unity's serializer does: a game script's serialized lists, arrays and [Serializable]
+        /// classes are never null.</summary>
+        internal static void InitSerialized(object c)
+        {
+            foreach (var f in FieldsOf(c.GetType()))
+            {
+                var t = f.FieldType;
+                if (f.GetValue(c) != null || typeof(Object).IsAssignableFrom(t) || typeof(Delegate).IsAssignableFrom(t)) continue;
+                if (t.IsArray) f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
+                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(t));
+                else if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null && !(t.Namespace ?? "").StartsWith("System"))
+                    f.SetValue(c, Activator.CreateInstance(t));
+            }
+        }
+
         static void CopyFields(object src, object dst, Dictionary<object, object> map, int depth)
         {
             bool own = src.GetType().Assembly == typeof(Object).Assembly;

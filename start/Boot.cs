@@ -161,10 +161,14 @@ public static class Boot
     public static void Start()
     {
         PlayerLoop.Reset();
+        // As a new launch reloads the scripts: the game's static fields start over.
         foreach (Type t in game.GetTypes())
+        {
+            if (t.ContainsGenericParameters) continue;
             foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                if ((f.Name == "_instantiated" || f.Name == "Instance") && !f.IsInitOnly && !f.IsLiteral && !t.ContainsGenericParameters)
-                    f.SetValue(null, f.FieldType == typeof(bool) ? (object)false : null);
+                if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+            if (t.TypeInitializer != null) t.TypeInitializer.Invoke(null, null);
+        }
         if (string.IsNullOrEmpty(ServerUrl)) ServerUrl = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
         if (string.IsNullOrEmpty(ServerUrl)) { Server = GameServer.Server.Start(); ServerUrl = Server.Url; }
         var uri = new Uri(ServerUrl);

@@ -386,18 +386,19 @@ public class BackendManager : MonoBehaviour {
       }
     }
 
-    // The first Facebook login earns the prize shown on the main menu's bubble.
+    if (overwrite)
+    {
+      this.SetSaveData(answer["save"] as Hashtable);
+    }
+
+    // The first Facebook login earns the prize shown on the main menu's bubble (after the
+    // server's save values, which do not hold it yet).
     int fbPrize = this.Int(answer, "fb_prize");
     if (fbPrize > 0)
     {
       ObscuredPrefs.SetInt("user_coins", ObscuredPrefs.GetInt("user_coins") + fbPrize);
       ObscuredPrefs.SetInt("log_coinsAbsolute", ObscuredPrefs.GetInt("log_coinsAbsolute") + fbPrize);
       GameManager.Instance.guiElements.topBar.RefreshCoins();
-    }
-
-    if (overwrite)
-    {
-      this.SetSaveData(answer["save"] as Hashtable);
     }
 
     ObscuredPrefs.SetInt("user_lastLoginCompleted", 1);
@@ -633,7 +634,7 @@ public class BackendManager : MonoBehaviour {
   /// <summary>
   /// Loads the standings of the running tournament (current: week_leaderboard, day_leaderboard,
   /// day_position), or the results of the previous week and day (week_result, day_result), into
-  /// GUIScreenTournament; the tournament and ladder screens are redrawn when shown. The screen
+  /// GUIScreenTournament; the tournament screen is redrawn when shown, the ladder always. The screen
   /// counts as loaded once both have arrived.
   /// </summary>
   public IEnumerator NET_GetTournamentResults(bool current)
@@ -660,11 +661,8 @@ public class BackendManager : MonoBehaviour {
       {
         tournamentView.FillTournamentData(answer);
       }
-      GUIScreenTournamentLadder ladderView = GameManager.Instance.guiElements.tournamentLadderView;
-      if (this.IsShown(ladderView))
-      {
-        ladderView.FillLeaderboardData(answer);
-      }
+      // The ladder is filled at once, shown or not: its FadeIn shows the rows as they are.
+      GameManager.Instance.guiElements.tournamentLadderView.FillLeaderboardData(answer);
     }
     else
     {
@@ -903,7 +901,9 @@ public class BackendManager : MonoBehaviour {
   }
 
   /// <summary>
-  /// Retires from the challenge whose race the player has left; the opponent wins it.
+  /// Retires from the challenge whose race the player is leaving (the pause screen's confirmed
+  /// exit); the opponent wins it. Once the server has it, the race is left through the pause
+  /// screen's Exit, back to the challenge list; without an answer the player stays in the race.
   /// </summary>
   public IEnumerator NET_DeclineChallengeFromRace(string challengeId)
   {
@@ -915,11 +915,19 @@ public class BackendManager : MonoBehaviour {
     WWW request = this.Post("challenges/decline", data);
     yield return request;
     Hashtable answer = this.ReadAnswer(request, "challenges/decline");
-    if (answer != null && answer["challenge"] is Hashtable)
+    if (answer == null)
+    {
+      GameManager.Instance.guiElements.customPopup.Init(LanguageManager.Instance.GetLocalizedString("pr_label_noconnection"), true);
+      yield break;
+    }
+
+    if (answer["challenge"] is Hashtable)
     {
       this.ReadChallenge((Hashtable)answer["challenge"]);
-      this.Log("Retired from challenge " + challengeId + ".");
     }
+    this.Log("Retired from challenge " + challengeId + ".");
+    GameManager.Instance.guiElements.customPopup.FadeOut();
+    GameManager.Instance.guiElements.pauseView.Exit();
   }
 
   /// <summary>

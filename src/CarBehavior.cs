@@ -1763,7 +1763,7 @@ public class CarBehavior : MonoBehaviour
 					
 					if (AI && GameManager.Instance.currentGameMode == GameManager.GameMode.Simulation)
 					{
-						GameObject.Find ("GameManager").GetComponent<SimulationSystem> ().Arrived (totalTime);
+						GameObject.Find ("GameManager").GetComponent<SimulationSystem> ().Arrived (finishTime);
 					}
 					else if (!AI)
 					{

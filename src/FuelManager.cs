@@ -292,8 +292,8 @@ public class FuelManager : MonoBehaviour
 
     public bool IsFreePlayActive()
     {
-        // This reads "fuel_freePlay", while the purchase writes "user_fuelFreePlay".
-        if (ObscuredPrefs.GetInt("fuel_freePlay") == 1 || TimeManager.Instance.GetTimestamp() < freePlayTimestamp)
+        // Bought unlimited play ("user_fuelFreePlay") or a running free play window.
+        if (ObscuredPrefs.GetInt("user_fuelFreePlay") == 1 || TimeManager.Instance.GetTimestamp() < freePlayTimestamp)
         {
             return true;
         }
@@ -343,7 +343,7 @@ public class FuelManager : MonoBehaviour
             ObscuredInt refillTime = ObscuredPrefs.GetInt("fuel_refillTime");
 
             // If permanent half timer is set or fuel half timer is enabled - Otherwise use standart refill timer
-            if (ObscuredPrefs.GetInt("fuel_halfTime") == 1 || TimeManager.Instance.GetTimestamp() < halfTimeTimestamp)
+            if (ObscuredPrefs.GetInt("user_fuelHalfTime") == 1 || TimeManager.Instance.GetTimestamp() < halfTimeTimestamp)
             {
                 refillTime = refillTime / 2;
             }

@@ -140,7 +140,7 @@ public class ITEMUnlock : MonoBehaviour {
 			}
 			else
 			{
-				for (int y = x; y < x + 10; y++)
+				for (int y = x + 1; y <= x + 10; y++)
 				{
 					if (ObscuredPrefs.GetInt("trk_" + y + "_stars") > 0)
 						cost-= 10;
@@ -179,8 +179,7 @@ public class ITEMUnlock : MonoBehaviour {
 		// tracks: 50.
 		cost = 90;
 
-		// Assumes the track IDs of a scenery begin at sceneryID itself.
-		for (int x = sceneryID; x < sceneryID + 10; x++)
+		for (int x = sceneryID + 1; x <= sceneryID + 10; x++)
 		{
 			if (ObscuredPrefs.GetInt("trk_" + x + "_stars") > 0)
 				cost-= 10;

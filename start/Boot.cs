@@ -64,7 +64,12 @@ public static class Boot
         { "GUIIntro.textPlay", "buttonsAnimator" }, { "GUIIntro.textSettings", "buttonsAnimator" },
         { "INFO_TextImage.image", "imageObject" }, { "INFO_TextImage.buttonText", "buttonObject" },
         { "GUIScreenChallengeDetail.fakeAvatar", "avatarRoller" }, { "GUIScreenChallengeDetail.realAvatar", "avatarRoller" },
-        { "GUIScreenRace.entryPlayerTime", "entryPlayer" }, { "GUIScreenChallengeDetail.P2_username", "P2_usernameContainer" },
+        { "GUIScreenChallengeDetail.P2_username", "P2_usernameContainer" },
+        // The finish placement: four rows in one group (SetupPlayerPlacement orders them by sibling index), each place label in its row.
+        { "GUIScreenRace.entryFirst", "Placement" }, { "GUIScreenRace.entrySecond", "Placement" }, { "GUIScreenRace.entryThird", "Placement" },
+        { "GUIScreenRace.entryPlayer", "Placement" }, { "GUIScreenRace.entryPlayerTime", "Placement/entryPlayer" },
+        { "GUIScreenRace.textFirstPlace", "Placement/entryFirst" }, { "GUIScreenRace.textSecondPlace", "Placement/entrySecond" },
+        { "GUIScreenRace.textThirdPlace", "Placement/entryThird" },
         { "GUILoading.SortTop", "/" }, { "GUILoading.SortBottom", "/" }, { "GUIScrollerSelectScenery.unlockBubble", "Content" },
         { "GUIScrollerSelectTrack.unlockBubbleCircuit", "tracksCircuit/scrollerCircuit" }, { "GUIScrollerSelectTrack.unlockBubbleCountry", "tracksCountry/scrollerCountry" },
         { "GUIScrollerSelectTrack.unlockBubbleCoast", "tracksCoast/scrollerCoast" }, { "GUIScrollerSelectTrack.unlockBubbleDesert", "tracksDesert/scrollerDesert" },
@@ -73,9 +78,20 @@ public static class Boot
         { "GUIScrollerSelectTrack.scrollerCoast", "tracksCoast" }, { "GUIScrollerSelectTrack.scrollerDesert", "tracksDesert" },
         { "GUIScrollerSelectTrack.scrollerMountain", "tracksMountain" },
         { "GUIBarTop.fuelTimers", "FuelTimer" }, { "GUIBarTop.halfTimeTimers", "HalfTimeTimer" },
+        { "GUIScreenChallenge.textNoChallenges", "noChallengesText" },
+        { "GUIScreenChallengeDetail.P1_timeLeft", "P1_timeLeftObject" }, { "GUIScreenChallengeDetail.P2_timeLeft", "P2_timeLeftObject" },
+        { "GUIScreenChallengeDetail.P1_totalGap", "P1_totalGapObject" }, { "GUIScreenChallengeDetail.P2_totalGap", "P2_totalGapObject" },
+        { "GUIScreenChallengeDetail.rematchCostText", "buttonRematch" }, { "GUIScreenChallengeDetail.textRematch", "buttonRematch" },
         { "GUICustomizablePopup.leftButton", "Left" }, { "GUICustomizablePopup.leftTextObject", "Left/leftButton" },
         { "GUICustomizablePopup.centerButton", "Center" }, { "GUICustomizablePopup.centerTextObject", "Center/centerButton" },
         { "GUICustomizablePopup.rightButton", "Right" }, { "GUICustomizablePopup.rightTextObject", "Right/rightButton" },
+        { "GUIScreenGarage.gripCostText", "gripCostGroup" }, { "GUIScreenGarage.suspCostText", "suspCostGroup" },
+        { "GUIScreenGarage.brakeCostText", "brakeCostGroup" }, { "GUIScreenGarage.accelCostText", "accelCostGroup" },
+        { "GUIScreenGarage.speedCostText", "speedCostGroup" },
+        { "GUIScreenUser.price", "buttonPrice" }, { "GUIScreenUser.priceIcon", "buttonPrice" }, { "GUIScreenUser.textUse", "buttonUse" },
+        { "GUIScreenUser.textSelected", "buttonSelected" }, { "GUIScreenUser.textBuy", "buttonBuy" }, { "GUIScreenUser.textLocked", "buttonLocked" },
+        { "ENTRYUserCar.carLevel", "hiddenGroup" }, { "ENTRYUserCar.energyContainer", "infoGroup" }, { "ENTRYUserCar.energyText", "infoGroup" },
+        { "ENTRYUserCar.repairText", "infoGroup" }, { "ENTRYUserCar.colorsContainer", "colorsGroup" },
     };
 
     /// <summary>What the code asks of a field's object: components (":A,B"), named children ("path:A"),
@@ -112,6 +128,7 @@ public static class Boot
         { "GUIScreenGarage.accelSubtract", ":Image;button:Button" }, { "GUIScreenGarage.speedSubtract", ":Image;button:Button" },
         { "PlayerMark.label", ":MeshRenderer" }, { "PlayerMark.avatarObject", ":MeshRenderer" },
         { "CarBehavior.carShadow", ":MeshRenderer" },
+        { "PAGETrackMain.starOne", ":Image" }, { "PAGETrackMain.starTwo", ":Image" }, { "PAGETrackMain.starThree", ":Image" },
     };
 
     /// <summary>Companions a component's code gets from its own object.</summary>
@@ -169,6 +186,9 @@ public static class Boot
                 if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
             if (t.TypeInitializer != null) t.TypeInitializer.Invoke(null, null);
         }
+        // The sign-in stand-in starts over too (not initialized, nobody logged in).
+        Facebook.Unity.AccessToken.CurrentAccessToken = null;
+        typeof(Facebook.Unity.FB).GetProperty("IsInitialized").SetValue(null, false);
         if (string.IsNullOrEmpty(ServerUrl)) ServerUrl = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
         if (string.IsNullOrEmpty(ServerUrl)) { Server = GameServer.Server.Start(); ServerUrl = Server.Url; }
         var uri = new Uri(ServerUrl);
@@ -265,6 +285,14 @@ public static class Boot
         gm.GetComponent<PurchaseManager>().productList = products.ToArray();
         shop.adElements = ads.ToArray();
         shop.fuelAdElement = ads[2];
+
+        // The car list: one scroll view (ScrollRect and a vertical snap) whose content is carScroller.
+        GUIScreenUser user = g.userView;
+        Object.Destroy(user.scrollRect.gameObject);
+        user.scrollRect = user.snap.GetComponent<ScrollRect>();
+        user.scrollRect.content = (RectTransform)user.carScroller.transform;
+        user.snap.group = user.carScroller.transform;
+        user.snap.snapMode = GUISnapScroller.SnapMode.Vertical;
     }
 
     static void Bar(GUIValueContainer v, string key, GUIFlow.Item item)
@@ -496,7 +524,7 @@ public static class Boot
     }
 
     /// <summary>A data file of Assets/Data as a TextAsset (the same Assets folder Resources uses).</summary>
-    static TextAsset Data(string file)
+    public static TextAsset Data(string file)
     {
         string root = Environment.GetEnvironmentVariable("GAME_ASSETS_PATH");
         if (string.IsNullOrEmpty(root))

@@ -122,12 +122,32 @@ public static class Program
             MethodInfo m = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                 .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == (arg == null ? 0 : 1));
             if (m == null) continue;
-            object result = m.Invoke(c, arg == null ? null : new[] { Boot.Convert(arg, m.GetParameters()[0].ParameterType) });
+            Type p = arg == null ? null : m.GetParameters()[0].ParameterType;
+            object result = m.Invoke(c, arg == null ? null : new[] { typeof(Component).IsAssignableFrom(p) ? Component(arg, p) : Boot.Convert(arg, p) });
             var routine = result as IEnumerator;
             if (routine != null) ((MonoBehaviour)c).StartCoroutine(routine);
             return;
         }
+        // A UnityEvent property (a Button's onClick, as `call leftButton onClick`): invoked, as a click does.
+        foreach (Component c in go.AllComponents())
+        {
+            PropertyInfo p = c.GetType().GetProperty(method);
+            var e = p == null ? null : p.GetValue(c) as UnityEngine.Events.UnityEvent;
+            if (e == null) continue;
+            e.Invoke();
+            return;
+        }
         throw new ArgumentException("no method '" + method + "' on '" + go.name + "'");
+    }
+
+    /// <summary>An ARG naming an object or a component type, as the component the parameter takes (what a button
+    /// wired in the scene passes).</summary>
+    static Component Component(string name, Type type)
+    {
+        Type named = Boot.TypeOf(name);
+        Component c = Find(name).GetComponent(named != null && type.IsAssignableFrom(named) ? named : type);
+        if (c == null) throw new ArgumentException("no " + type.Name + " on '" + name + "'");
+        return c;
     }
 
     /// <summary>Sets a public field on the first component of the object having it (the inspector's part).</summary>

@@ -1,8 +1,9 @@
 // The start's track scene placeholder, one for every track id ("*"): only what the code finds by name
 // (InitRacetrack, cameras, LightingManager, StartGrid, TrackSpline, Ghost, finish points, Racetrack), a plain
-// 2:1 oval spline at y = 0, a road box under it, a lap line and a few waypoints. The oval is sized so that a
+// 3:1 oval spline at y = 0, a road box under it, a lap line and a few waypoints. The oval is sized so that a
 // lap at top speed (80) still takes the selected track's minimum valid time / laps (else the race counts as
-// cheating): about 320 x 160 for track 101.
+// cheating): about 345 x 115 for track 101; its ends are tight enough that the AI lifts there (CarBehavior's
+// angle rule), so a player who keeps the throttle can gain places.
 using UnityEngine;
 
 public static class TrackScene
@@ -19,7 +20,7 @@ public static class TrackScene
         // (the outside is on the right).
         ITEMTrack selected = GameManager.Instance != null ? GameManager.Instance.selectedTrack : null;
         float lapTime = selected != null ? selected.minimumValidTime / Mathf.Max(1, (int)selected.trackLaps) : 25f / 3;
-        float A = 80f * 1.15f * lapTime / 4.844f, B = A / 2;   // an ellipse's perimeter is about 4.844 A when B = A / 2
+        float A = 80f * 1.15f * lapTime / 4.455f, B = A / 3;   // an ellipse's perimeter is about 4.455 A when B = A / 3
         GameObject line = Boot.Root("TrackSpline");
         spline = line.AddComponent<Spline>();
         for (int i = 0; i < Nodes; i++)
@@ -111,6 +112,31 @@ public static class TrackScene
 
         GameObject ghost = Boot.Root("Ghost");
         Boot.AddComp(ghost, typeof(GhostBehavior), 1);
+
+        // Level-building tools, one of each inside the oval: cones placed from a coordinate file when the scene
+        // loads, a locator for one, two quads to combine, a marker to drop on the road; the lighting switch panel.
+        var cones = Boot.Root("Elements_Cones").AddComponent<PlaceElementsText>();
+        cones.text = Boot.Data("cones.txt");
+        cones.prefab = (GameObject)Resources.Load("Prefabs/Elements/cone");
+        cones.executeAtRuntime = true;
+        GameObject locators = Boot.Root("Elements_Locators");
+        locators.AddComponent<PlaceElementsLocators>();
+        Boot.NewChild(locators.transform, "loc_cone1").transform.position = new Vector3(0, 0, 20);
+        GameObject combine = Boot.Root("Scenery_Combine");
+        combine.AddComponent<CombineChildren>();
+        for (int i = 0; i < 2; i++)
+        {
+            GameObject quad = Boot.NewChild(combine.transform, "Quad_" + i);
+            quad.transform.position = new Vector3(-20 + 40 * i, 0, -20);
+            quad.AddComponent<MeshRenderer>();
+            quad.AddComponent<MeshFilter>().mesh = new Mesh
+            {
+                vertices = new[] { new Vector3(-1, 0, -1), new Vector3(-1, 0, 1), new Vector3(1, 0, 1), new Vector3(1, 0, -1) },
+                triangles = new[] { 0, 1, 2, 0, 2, 3 }
+            };
+        }
+        Boot.Root("Ground_Marker").AddComponent<AlignObjectToGround>().transform.position = new Vector3(0, 5, -30);
+        Boot.AddComp(Boot.Root("GUISwitchLighting"), typeof(GUISwitchLighting), 1);
     }
 
     /// <summary>An object on the racing line, that many units past the lap line (before it when negative), moved

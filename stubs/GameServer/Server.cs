@@ -21,6 +21,8 @@ namespace GameServer
         public string MinVersion = "0";
         /// <summary>Network version sent with the game data (settings_netVersion).</summary>
         public int NetVersion = 0;
+        /// <summary>Seconds added to the real clock (tests move the server's time).</summary>
+        public long ClockOffset = 0;
 
         static readonly int[] WeeklyPrizes = { 500, 300, 200, 150, 120, 100, 90, 80, 70, 60, 50, 45, 40, 35, 30, 25, 20, 15, 10, 5 };
         static readonly int[] DailyPrizes = { 100, 80, 60, 50, 40, 35, 30, 25, 20, 18, 16, 14, 12, 10, 9, 8, 7, 6, 5, 4 };
@@ -156,7 +158,7 @@ namespace GameServer
             return parts.ToArray();
         }
 
-        static long Now() { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }
+        long Now() { return DateTimeOffset.UtcNow.ToUnixTimeSeconds() + ClockOffset; }
 
         /// <summary>Weeks start on Monday 00:00 UTC; the id counts weeks since the one of 1970-01-01.</summary>
         static int WeekId(long time) { return (int)((time + 3 * 86400) / 604800); }
@@ -314,16 +316,18 @@ namespace GameServer
             return new JsonObject { ["leaderboard"] = entries };
         }
 
+        /// <summary>A player as the lists show one; id_fb is null without Facebook (the game takes an
+        /// empty id_fb for its own player's).</summary>
         static JsonObject Entry(User u)
         {
             return new JsonObject
             {
-                ["id"] = u.Id, ["id_login"] = u.Id, ["id_fb"] = u.FbId, ["fb_first_name"] = u.First, ["fb_last_name"] = u.Last,
+                ["id"] = u.Id, ["id_login"] = u.Id, ["id_fb"] = u.FbId == "" ? null : u.FbId, ["fb_first_name"] = u.First, ["fb_last_name"] = u.Last,
                 ["fb_location"] = u.Location, ["level"] = u.Level.ToString(),
             };
         }
 
-        static string Seconds(float time) { return time.ToString("0.000", System.Globalization.CultureInfo.InvariantCulture); }
+        static string Seconds(float time) { return time.ToString("R", System.Globalization.CultureInfo.InvariantCulture); }
 
         #endregion
 

@@ -30,6 +30,7 @@ namespace UnityEngine
 
         void Gather(Vector3 v, ForceMode mode, ref Vector3 perSecond, ref Vector3 atOnce)
         {
+            if (!float.IsFinite(v.x) || !float.IsFinite(v.y) || !float.IsFinite(v.z)) return; // Unity rejects it (and logs)
             if (mode == ForceMode.Force) perSecond += v / mass;
             else if (mode == ForceMode.Acceleration) perSecond += v;
             else if (mode == ForceMode.Impulse) atOnce += v / mass;
@@ -218,6 +219,9 @@ namespace UnityEngine
                     if (i == j || all[j].isTrigger || ReferenceEquals(rb, other)) continue;
                     bool otherMoves = other != null && !other.isKinematic;
                     if (otherMoves && j < i) continue; // two moving bodies: handled once, at (min, max)
+                    // The project's layer matrix: layer 21 (simulation cars, all on one start spot; the finish slide)
+                    // passes through other bodies.
+                    if (other != null && (all[i].gameObject.layer == 21 || all[j].gameObject.layer == 21)) continue;
                     Box a = BoxOf(all[i]), b = BoxOf(all[j]);
                     Vector3 n;
                     float depth;

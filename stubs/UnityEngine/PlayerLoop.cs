@@ -110,13 +110,14 @@ namespace UnityEngine
             RunCoroutines(false);
             RunInvokes();
             ForEach(2);
-            RunCoroutines(true);
+            // As Unity: destroyed objects are gone before rendering, so before WaitForEndOfFrame.
             while (pendingDestroy.Count > 0)
             {
                 var list = pendingDestroy.ToArray();
                 pendingDestroy.Clear();
                 foreach (var o in list) DestroyNow(o);
             }
+            RunCoroutines(true);
             objects.RemoveAll(g => g.destroyed);
             behaviours.RemoveAll(b => b.destroyed);
             coroutines.RemoveAll(c => c.done || c.dead);

@@ -1,9 +1,10 @@
 // The start's track scene placeholder, one for every track id ("*"): only what the code finds by name
 // (InitRacetrack, cameras, LightingManager, StartGrid, TrackSpline, Ghost, finish points, Racetrack), a plain
-// 3:1 oval spline at y = 0, a road box under it, a lap line and a few waypoints. The oval is sized so that a
-// lap at top speed (80) still takes the selected track's minimum valid time / laps (else the race counts as
-// cheating): about 345 x 115 for track 101; its ends are tight enough that the AI lifts there (CarBehavior's
-// angle rule), so a player who keeps the throttle can gain places.
+// 3:1 oval spline at y = 0, a road box under it, a lap line, a few waypoints and one of each level-building
+// tool (with the lighting switch panel). The oval is sized so that a lap at top speed (80) still takes the
+// selected track's minimum valid time / laps (else the race counts as cheating): about 345 x 115 for track
+// 101; its ends are tight enough that the AI lifts there (CarBehavior's angle rule), so a player who keeps the
+// throttle can gain places.
 using UnityEngine;
 
 public static class TrackScene

@@ -25,7 +25,7 @@ public class ChallengeTests
     /// the results hand over to the challenge detail.</summary>
     static void RaceToTheEnd()
     {
-        for (int i = 0; i < 20 && (float)GameManager.Instance.currentLocalChallenge.timePlayer == 0; i++) Play.Do("hold Space 10");
+        for (int i = 0; i < 40 && (float)GameManager.Instance.currentLocalChallenge.timePlayer == 0; i++) Play.Do("hold Space 10");
         Play.Do("wait 6");
     }
 

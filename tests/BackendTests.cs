@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 /// <summary>BackendManager's round trips with the game server's stand-in (issue 4), called as the game calls them.
 /// Each test has a server of its own: the scores sent here must not show in the other tests' boards.</summary>
@@ -21,7 +22,6 @@ public class BackendTests : System.IDisposable
         server.Stop();
     }
 
-    static GameManager.GuiElements Gui { get { return GameManager.Instance.guiElements; } }
 
     static BackendManager Backend { get { return BackendManager.Instance; } }
 
@@ -62,7 +62,7 @@ public class BackendTests : System.IDisposable
         Run(Backend.NET_SendScore("101", 20.5f, "ghost"));
         Assert.Equal(0, ObscuredPrefs.GetInt("trk_101_update"));
 
-        Play.Do("call GUIScrollerMainMenu SelectSingle", "wait 2", "call ITEMScenery SelectThis", "wait 2", "call ITEMTrack SelectThis", "wait 5");
+        ToTrack101();
         GUIScreenRace race = Gui.singleRaceView;
         Assert.Equal("101", (string)GameManager.Instance.selectedTrack.trackID);
         Assert.Equal(GameManager.Instance.GetPlayerUsername(), race.firstName.text);

@@ -2,12 +2,12 @@ using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 /// <summary>Challenges, friends and the Facebook login (J16-J20). Every test bets its own type: the server
 /// stand-in is shared by all the launches of a run, and an open challenge of a bet pairs with the next one.</summary>
 public class ChallengeTests
 {
-    static GameManager.GuiElements Gui { get { return GameManager.Instance.guiElements; } }
 
     static string Text(string id) { return LanguageManager.Instance.GetLocalizedString(id); }
 

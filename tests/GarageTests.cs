@@ -2,10 +2,10 @@ using System.Collections;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 public class GarageTests
 {
-    static GameManager.GuiElements Gui { get { return GameManager.Instance.guiElements; } }
 
     static Hashtable Car() { return GameManager.Instance.GetSelectedCar(); }
 
@@ -51,7 +51,7 @@ public class GarageTests
         Play.Launch();
         ObscuredPrefs.SetInt("user_coins", 1000);
         Wear(20, 80);
-        Play.Do("call GUIScrollerMainMenu SelectSingle", "wait 2", "call ITEMScenery SelectThis", "wait 2", "call ITEMTrack SelectThis", "wait 5");
+        ToTrack101();
         Assert.Equal("577", Gui.singleRaceView.repairCost.text);
 
         Play.Do("call GUIScreenRace RepairAll", "wait 3");

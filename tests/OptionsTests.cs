@@ -5,10 +5,10 @@ using System.Reflection;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 public class OptionsTests
 {
-    static GameManager.GuiElements Gui { get { return GameManager.Instance.guiElements; } }
 
     /// <summary>What the commands print (Debug.Log, OpenURL).</summary>
     static string Output(params string[] commands)

@@ -31,6 +31,14 @@ public static class Play
         PlayerLoop.Run(12);
     }
 
+    public static GameManager.GuiElements Gui { get { return GameManager.Instance.guiElements; } }
+
+    /// <summary>Main menu, scenery 100, track 101: the track scene loads and the race view opens.</summary>
+    public static void ToTrack101()
+    {
+        Do("call GUIScrollerMainMenu SelectSingle", "wait 2", "call 100 SelectThis", "wait 2", "call 101 SelectThis", "wait 5");
+    }
+
     public static void Do(params string[] commands)
     {
         foreach (string c in commands) Program.Run(c.Split(' ', StringSplitOptions.RemoveEmptyEntries));

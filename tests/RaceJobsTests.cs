@@ -2,17 +2,10 @@ using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 public class RaceJobsTests
 {
-    static GameManager.GuiElements Gui { get { return GameManager.Instance.guiElements; } }
-
-    /// <summary>Main menu to the race view of the first track of the first scenery.</summary>
-    static void ToTrack()
-    {
-        Play.Do("call GUIScrollerMainMenu SelectSingle", "wait 2", "call ITEMScenery SelectThis", "wait 2", "call ITEMTrack SelectThis", "wait 5");
-    }
-
     static void Race()
     {
         Play.Do("call GUIScreenRace SelectBeginRace", "wait 5", "hold Space 50", "wait 3");
@@ -49,7 +42,7 @@ public class RaceJobsTests
     public void AfterARaceRetryNextPreviousAndMenu()
     {
         Play.Launch();
-        ToTrack();
+        ToTrack101();
         Race();
         Play.Do("call GUIScreenRace SelectBeginRace", "wait 8");
         var ghost = GameObject.Find("Ghost").GetComponent<GhostBehavior>();
@@ -70,10 +63,10 @@ public class RaceJobsTests
     public void GhostChoiceCyclesAndTheNextRaceRunsTheWorldBestFromTheLeaderboard()
     {
         Play.Launch();
-        ToTrack();
+        ToTrack101();
         Race();
         Play.Launch();
-        ToTrack();
+        ToTrack101();
         GUIScreenRace race = Gui.singleRaceView;
         Assert.True(race.firstData.activeSelf);
 
@@ -93,7 +86,7 @@ public class RaceJobsTests
     public void LeaderboardShowsEmptyAndNoConnection()
     {
         Play.Launch();
-        ToTrack();
+        ToTrack101();
         GameServer.Server fresh = GameServer.Server.Start();
         GUIScreenRace race = Gui.singleRaceView;
         Play.Do("set BackendManager serverUrl " + fresh.Url, "call GUIScreenRace SelectNext", "wait 6");
@@ -110,7 +103,7 @@ public class RaceJobsTests
     public void PauseStopsTimeAndContinueRestartExitWork()
     {
         Play.Launch();
-        ToTrack();
+        ToTrack101();
         Play.Do("call GUIScreenRace SelectBeginRace", "wait 5", "hold Space 5", "call GUIScreenPause EnterPause");
         string shown = Gui.inGameView.raceTime.text;
         Play.Do("hold Space 10");
@@ -144,7 +137,7 @@ public class RaceJobsTests
         Play.Launch();
         ObscuredPrefs.SetInt("user_exp", ExpFor(2) - 1);
         int spins = ObscuredPrefs.GetInt("slot_spins");
-        ToTrack();
+        ToTrack101();
         Race();
         Play.Do("wait 10");
         Assert.Equal(2, GameManager.Instance.GetPlayerLevel());
@@ -156,7 +149,7 @@ public class RaceJobsTests
     public void EveryPrizeTypeOfTheLevelTableIsGiven()
     {
         Play.Launch();
-        ToTrack();
+        ToTrack101();
         // Levels whose prize (levelValues line level - 1) is energy 2, coin 700, unlock 5, cash 6, half 24, fuel 24, car 805.
         (int level, string key, int gain)[] prizes = { (3, "user_energy", 2), (4, "user_coins", 700), (5, "", 0), (9, "user_cash", 6), (13, "", 0), (17, "", 0), (22, "", 0) };
         foreach (var p in prizes)

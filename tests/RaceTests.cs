@@ -1,17 +1,10 @@
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 public class RaceTests
 {
-    static GameManager.GuiElements Gui { get { return GameManager.Instance.guiElements; } }
-
-    /// <summary>Main menu, scenery 100, track 101: the track scene loads and the race view opens.</summary>
-    static void ToTrack101()
-    {
-        Play.Do("call GUIScrollerMainMenu SelectSingle", "wait 2", "call 100 SelectThis", "wait 2", "call 101 SelectThis", "wait 5");
-    }
-
     [Fact]
     public void SingleRaceRunsAlongTheSplineToAPlacedResultAndReleasingSpaceIsSlower()
     {

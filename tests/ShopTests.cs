@@ -2,10 +2,10 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
+using static Play;
 
 public class ShopTests
 {
-    static GameManager.GuiElements Gui { get { return GameManager.Instance.guiElements; } }
 
     static int Pref(string key) { return ObscuredPrefs.GetInt(key); }
 
@@ -61,7 +61,8 @@ public class ShopTests
 
         // GO on the race view without fuel: the first press shows the fuel page, the second the ad.
         ObscuredPrefs.SetInt("user_fuel", 0);
-        Play.Do("call GUIScreenShop GoBack", "wait 1", "call GUIScrollerMainMenu SelectSingle", "wait 2", "call 100 SelectThis", "wait 2", "call 101 SelectThis", "wait 5");
+        Play.Do("call GUIScreenShop GoBack", "wait 1");
+        ToTrack101();
         Play.Do("call GUIScreenRace SelectBeginRace", "wait 1", "call GUIScreenRace SelectBeginRace", "wait 1");
         Assert.Equal(1, Pref("user_fuel"));
         Assert.Equal(4, Pref("log_adsAbsolute"));

@@ -6,11 +6,10 @@ using System.Text;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 public class TournamentTests
 {
-    static GameManager.GuiElements Gui { get { return GameManager.Instance.guiElements; } }
-
     [Fact]
     public void RaceATrackThenTheResultsComeFromTheServerEvery30Seconds()
     {

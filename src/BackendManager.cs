@@ -255,6 +255,7 @@ public class BackendManager : MonoBehaviour {
 
     TimeManager.Instance.SetServerTimestamp(this.Int(answer, "timestamp"));
     GameManager.Instance.didCheckTimestamp = true;
+    this.Log("Server time: " + TimeManager.Instance.GetDateTime() + " (UTC).");
   }
 
   /// <summary>

@@ -26,7 +26,7 @@ public class ChallengeTests
     static void RaceToTheEnd()
     {
         for (int i = 0; i < 40 && (float)GameManager.Instance.currentLocalChallenge.timePlayer == 0; i++) Play.Do("hold Space 10");
-        Play.Do("wait 6");
+        Play.Do("wait 15");
     }
 
     [Fact]

@@ -68,8 +68,6 @@ public class BackendManager : MonoBehaviour {
   /// </summary>
   private static readonly int[] challengeValues = { 50, 200, 1000, 5000, 10000, 20000, 100000, 200000, 1000000, 5000000 };
 
-  private static readonly DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-
   /// <summary>
   /// Requests sent and not read yet, so DisposeAllRequests can drop them.
   /// </summary>
@@ -274,6 +272,8 @@ public class BackendManager : MonoBehaviour {
     if (answer == null) { yield break; }
 
     ObscuredPrefs.SetInt("settings_netVersion", this.Int(answer, "net_version"));
+    ArrayList weeklyPrizes = this.List(answer, "weekly_prizes");
+    ArrayList dailyPrizes = this.List(answer, "daily_prizes");
 
     GameManager.Instance.tournamentList.Clear();
     foreach (Hashtable t in this.List(answer, "tournaments"))
@@ -282,8 +282,8 @@ public class BackendManager : MonoBehaviour {
       tournament.id = this.Int(t, "id");
       tournament.title = this.Str(t, "title");
       tournament.colorValue = this.Int(t, "color");
-      tournament.startDate = epoch.AddSeconds(this.Num(t, "start"));
-      tournament.endDate = epoch.AddSeconds(this.Num(t, "end"));
+      tournament.startDate = TimeManager.epoch.AddSeconds(this.Num(t, "start"));
+      tournament.endDate = TimeManager.epoch.AddSeconds(this.Num(t, "end"));
 
       ArrayList tracks = this.List(t, "tracks");
       ArrayList palettes = this.List(t, "palettes");
@@ -296,15 +296,15 @@ public class BackendManager : MonoBehaviour {
       }
 
       tournament.prizes = new Hashtable();
-      tournament.prizes.Add("weekly", this.List(answer, "weekly_prizes"));
-      tournament.prizes.Add("daily", this.List(answer, "daily_prizes"));
+      tournament.prizes.Add("weekly", weeklyPrizes);
+      tournament.prizes.Add("daily", dailyPrizes);
       GameManager.Instance.tournamentList.Add(tournament);
     }
 
     GameManager.Instance.weeklyPrizesList.Clear();
-    GameManager.Instance.weeklyPrizesList.AddRange(this.List(answer, "weekly_prizes"));
+    GameManager.Instance.weeklyPrizesList.AddRange(weeklyPrizes);
     GameManager.Instance.dailyPrizesList.Clear();
-    GameManager.Instance.dailyPrizesList.AddRange(this.List(answer, "daily_prizes"));
+    GameManager.Instance.dailyPrizesList.AddRange(dailyPrizes);
 
     this.Log("Game data loaded: " + GameManager.Instance.tournamentList.Count + " tournaments.");
   }
@@ -778,7 +778,7 @@ public class BackendManager : MonoBehaviour {
     Hashtable answer = this.ReadAnswer(request, "challenges/new");
     if (answer == null || !(answer["challenge"] is Hashtable))
     {
-      GameManager.Instance.guiElements.customPopup.Init(LanguageManager.Instance.GetLocalizedString("pr_label_noconnection"), true);
+      this.ShowNoConnection();
       yield break;
     }
 
@@ -819,7 +819,7 @@ public class BackendManager : MonoBehaviour {
     Hashtable answer = this.ReadAnswer(request, "challenges/direct");
     if (answer == null || !(answer["challenge"] is Hashtable))
     {
-      GameManager.Instance.guiElements.customPopup.Init(LanguageManager.Instance.GetLocalizedString("pr_label_noconnection"), true);
+      this.ShowNoConnection();
       yield break;
     }
 
@@ -918,7 +918,7 @@ public class BackendManager : MonoBehaviour {
     Hashtable answer = this.ReadAnswer(request, "challenges/decline");
     if (answer == null)
     {
-      GameManager.Instance.guiElements.customPopup.Init(LanguageManager.Instance.GetLocalizedString("pr_label_noconnection"), true);
+      this.ShowNoConnection();
       yield break;
     }
 
@@ -981,7 +981,8 @@ public class BackendManager : MonoBehaviour {
     opponent.firstName = this.Str(o, "fb_first_name");
     opponent.lastName = this.Str(o, "fb_last_name");
     opponent.username = string.IsNullOrEmpty(opponent.id) ? string.Empty : GameManager.Instance.GetUsername(opponent.firstName, opponent.lastName, opponent.id);
-    opponent.location = string.IsNullOrEmpty(this.Str(o, "fb_location")) ? "unknown" : this.Str(o, "fb_location");
+    string location = this.Str(o, "fb_location");
+    opponent.location = string.IsNullOrEmpty(location) ? "unknown" : location;
     opponent.level = this.Int(o, "level");
     opponent.fake = o["fake"] is bool && (bool)o["fake"];
     opponent.friend = this.IsFriend(opponent.id);
@@ -1004,7 +1005,7 @@ public class BackendManager : MonoBehaviour {
     if (prize > this.GetChallengeValue(challenge.type))
     {
       ObscuredPrefs.SetInt("user_wonChallenges", ObscuredPrefs.GetInt("user_wonChallenges") + 1);
-      string kind = challenge.opponent.fake ? "Fake" : (challenge.opponent.friend ? "Friend" : "User");
+      string kind = this.OpponentKind(challenge);
       ObscuredPrefs.SetInt("log_challengeWon" + kind, ObscuredPrefs.GetInt("log_challengeWon" + kind) + 1);
     }
     GameManager.Instance.guiElements.topBar.RefreshCoins();
@@ -1028,8 +1029,24 @@ public class BackendManager : MonoBehaviour {
   private void CountStarted(Challenge challenge)
   {
     if (string.IsNullOrEmpty(challenge.opponent.id)) { return; }
-    string kind = challenge.opponent.fake ? "Fake" : (challenge.opponent.friend ? "Friend" : "User");
+    string kind = this.OpponentKind(challenge);
     ObscuredPrefs.SetInt("log_challengeStarted" + kind, ObscuredPrefs.GetInt("log_challengeStarted" + kind) + 1);
+  }
+
+  /// <summary>
+  /// The kind of opponent the challenge logs count by: "Fake", "Friend" or "User".
+  /// </summary>
+  private string OpponentKind(Challenge challenge)
+  {
+    return challenge.opponent.fake ? "Fake" : (challenge.opponent.friend ? "Friend" : "User");
+  }
+
+  /// <summary>
+  /// The pop-up of a challenge call the server did not answer.
+  /// </summary>
+  private void ShowNoConnection()
+  {
+    GameManager.Instance.guiElements.customPopup.Init(LanguageManager.Instance.GetLocalizedString("pr_label_noconnection"), true);
   }
 
   private bool IsFriend(string userId)

@@ -101,8 +101,8 @@ public class CarSkidmark : MonoBehaviour {
     }
 
     // E.g. 5 units with a maximum of 2 gives 3 points, 5/3 apart.
-    float step = this.maxVertexDistance > this.minVertexDistance ? this.maxVertexDistance : this.minVertexDistance;
-    int count = Mathf.CeilToInt(distance / (step > 0.01f ? step : 0.01f));
+    float step = Mathf.Max(Mathf.Max(this.maxVertexDistance, this.minVertexDistance), 0.01f);
+    int count = Mathf.CeilToInt(distance / step);
     Vector3 from = this.lastPoint;
     for (int i = 1; i <= count; i++)
     {

@@ -25,9 +25,9 @@ public class TimeManager : MonoBehaviour {
   public static TimeManager Instance = null;
 
   /// <summary>
-  /// Start of Unix time.
+  /// Start of Unix time; BackendManager also reads the server's dates from it.
   /// </summary>
-  private static readonly DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+  public static readonly DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
   /// <summary>
   /// The server's Unix time when it was received, and the unscaled game time at that moment.

@@ -325,10 +325,7 @@ public static class Boot
                 // Hidden fields are serialized too, but hold no references: only empty arrays, lists, strings, holders.
                 if (f.IsDefined(typeof(HideInInspector), false))
                 {
-                    if (cur == null && (ft.IsArray || ft == typeof(string) || ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)))
-                        f.SetValue(o, ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : ft == typeof(string) ? "" : Activator.CreateInstance(ft));
-                    else if (cur == null && ft.IsClass && ft.Assembly == game && ft.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(ft))
-                        f.SetValue(o, Activator.CreateInstance(ft));
+                    if (cur == null && (ft.IsArray || ft == typeof(string) || IsList(ft) || IsHolder(ft))) f.SetValue(o, Empty(ft));
                     continue;
                 }
                 if (values.TryGetValue(key, out make)) f.SetValue(o, Convert(make(), ft));
@@ -342,14 +339,28 @@ public static class Boot
                     for (int i = 0; i < n; i++) a.SetValue(Make(owner, ft.GetElementType(), f.Name + i, key, depth), i);
                     f.SetValue(o, a);
                 }
-                else if (cur == null && (ft == typeof(string) || ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)))
-                    f.SetValue(o, ft == typeof(string) ? "" : Activator.CreateInstance(ft));
-                else if (ft.IsClass && ft.Assembly == game && ft.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(ft))
+                else if (cur == null && (ft == typeof(string) || IsList(ft)))
+                    f.SetValue(o, Empty(ft));
+                else if (IsHolder(ft))
                 {
-                    if (cur == null) f.SetValue(o, cur = Activator.CreateInstance(ft));
+                    if (cur == null) f.SetValue(o, cur = Empty(ft));
                     Wire(cur, owner, depth + 1);
                 }
             }
+    }
+
+    static bool IsList(Type ft) { return ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>); }
+
+    /// <summary>A [Serializable] class of the game that is no Object: the scene holds its fields in place.</summary>
+    static bool IsHolder(Type ft)
+    {
+        return ft.IsClass && ft.Assembly == game && ft.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(ft);
+    }
+
+    /// <summary>An empty value of a serialized field: an empty array, "", a new list or holder.</summary>
+    static object Empty(Type ft)
+    {
+        return ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : ft == typeof(string) ? "" : Activator.CreateInstance(ft);
     }
 
     /// <summary>A value for an empty Object field.</summary>

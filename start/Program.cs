@@ -22,7 +22,7 @@ public static class Program
             line = line.Trim();
             if (line == "" || line.StartsWith("#")) continue;
             Console.WriteLine("> " + line);
-            if (line == "quit") break;
+            if (line == "quit" || Application.quitRequested) break;
             try { Run(line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)); }
             catch (Exception e)
             {

@@ -87,8 +87,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public static void SetInt(string key, int value) { PlayerPrefs.SetInt(key, value); }
         public static void SetFloat(string key, float value) { PlayerPrefs.SetFloat(key, value); }
         public static void SetString(string key, string value) { PlayerPrefs.SetString(key, value); }
-        public static bool HasKey(string key) { return PlayerPrefs.HasKey(key); }
-        public static void DeleteKey(string key) { PlayerPrefs.DeleteKey(key); }
         public static void DeleteAll() { PlayerPrefs.DeleteAll(); }
         public static void Save() { PlayerPrefs.Save(); }
     }

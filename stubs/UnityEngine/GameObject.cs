@@ -141,7 +141,7 @@ namespace UnityEngine
             bool rooted = name.StartsWith("/");
             foreach (var go in PlayerLoop.objects)
             {
-                if (go.destroyed || go.name != parts[parts.Length - 1] || !go.Live) continue;
+                if (go.name != parts[parts.Length - 1] || !go.Live) continue;
                 var t = go.transform;
                 int i = parts.Length - 2;
                 for (; i >= 0 && parts[i] != ""; i--)
@@ -159,7 +159,7 @@ namespace UnityEngine
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             var list = new List<GameObject>();
-            foreach (var go in PlayerLoop.objects) if (!go.destroyed && go.tag == tag && go.Live) list.Add(go);
+            foreach (var go in PlayerLoop.objects) if (go.tag == tag && go.Live) list.Add(go);
             return list.ToArray();
         }
     }

@@ -56,12 +56,10 @@ namespace UnityEngine
             bool objects = type == typeof(GameObject) || type == typeof(Object);
             foreach (var go in PlayerLoop.objects)
             {
-                if (go.destroyed) continue;
-                int before = found.Count;
+                if (!go.Live) continue;
                 if (objects) found.Add(go);
                 foreach (var c in go.components)
                     if (!c.destroyed && type.IsInstanceOfType(c)) found.Add(c);
-                if (found.Count > before && !go.Live) found.RemoveRange(before, found.Count - before);
             }
             var result = (Object[])Array.CreateInstance(type, found.Count);
             for (int i = 0; i < result.Length; i++) result[i] = found[i];
@@ -126,7 +124,7 @@ namespace UnityEngine
         }
 
         /// <summary>A stand-in's own class copies every field; a game class the public and [SerializeField]
-        /// ones (Unity's serialized fields).</summary>
+        /// ones (Unity's serialized fields). [NonSerialized] ones are never copied.</summary>
         static List<FieldInfo> FieldsOf(Type type)
         {
             List<FieldInfo> list;
@@ -137,7 +135,7 @@ namespace UnityEngine
             {
                 bool own = t.Assembly == typeof(Object).Assembly;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (own || ((f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly))
+                    if (!f.IsDefined(typeof(NonSerializedAttribute), false) && (own || ((f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsInitOnly)))
                         list.Add(f);
             }
             fieldCache[type] = list;

@@ -180,19 +180,13 @@ namespace UnityEngine
         internal static readonly List<Rigidbody> bodies = new List<Rigidbody>();
 
         /// <summary>On an active scene object (not destroyed, not a prefab asset).</summary>
-        static bool InScene(Component c)
-        {
-            if (c.destroyed || c.gameObject == null) return false;
-            for (var t = c.transform; t != null; t = t.parent)
-                if (!t.gameObject.activeSelf || t.gameObject.destroyed || ReferenceEquals(t, PlayerLoop.assetRoot)) return false;
-            return true;
-        }
+        static bool InScene(Component c) { return !c.destroyed && c.gameObject != null && c.gameObject.Live; }
 
         static List<Collider> LiveColliders()
         {
             colliders.RemoveAll(c => c.destroyed);
             var list = new List<Collider>();
-            foreach (var c in colliders) if (c.enabled && InScene(c)) list.Add(c);
+            foreach (var c in colliders) if (Valid(c)) list.Add(c);
             return list;
         }
 
@@ -201,7 +195,7 @@ namespace UnityEngine
         public static void Simulate(float dt)
         {
             bodies.RemoveAll(b => b.destroyed);
-            foreach (var rb in bodies.ToArray()) if (InScene(rb)) rb.Integrate(dt);
+            foreach (var rb in bodies) if (InScene(rb)) rb.Integrate(dt);
 
             var all = LiveColliders();
             var owner = new Rigidbody[all.Count];
@@ -213,6 +207,7 @@ namespace UnityEngine
             {
                 Rigidbody rb = owner[i];
                 if (all[i].isTrigger || rb == null || rb.isKinematic) continue;
+                Box a = BoxOf(all[i]);
                 for (int j = 0; j < all.Count; j++)
                 {
                     Rigidbody other = owner[j];
@@ -222,7 +217,7 @@ namespace UnityEngine
                     // The project's layer matrix: layer 21 (simulation cars, all on one start spot; the finish slide)
                     // passes through other bodies.
                     if (other != null && (all[i].gameObject.layer == 21 || all[j].gameObject.layer == 21)) continue;
-                    Box a = BoxOf(all[i]), b = BoxOf(all[j]);
+                    Box b = BoxOf(all[j]);
                     Vector3 n;
                     float depth;
                     if (!Overlap(a, b, Skin, out n, out depth)) continue;
@@ -234,6 +229,7 @@ namespace UnityEngine
                         SendCollision(all[i], rb, all[j], other, p, n);
                         SendCollision(all[j], other, all[i], rb, p, -n);
                     }
+                    a = BoxOf(all[i]); // moved out of b (or by a message)
                 }
             }
             contacts = nowTouching;

@@ -40,15 +40,11 @@ namespace UnityEngine
 
         public static bool HasKey(string key) { var d = Data; return d.strings.ContainsKey(key) || d.ints.ContainsKey(key) || d.floats.ContainsKey(key); }
 
-        public static void DeleteKey(string key) { DeleteKeyQuiet(key); Save(); }
-
         public static void DeleteAll() { store = new Store(); Save(); }
 
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { string v; return Data.strings.TryGetValue(key, out v) ? v : defaultValue; }
-        public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { int v; return Data.ints.TryGetValue(key, out v) ? v : defaultValue; }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
         public static float GetFloat(string key, float defaultValue) { float v; return Data.floats.TryGetValue(key, out v) ? v : defaultValue; }
 
         public static void SetString(string key, string value) { DeleteKeyQuiet(key); Data.strings[key] = value; Save(); }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's uGUI (UnityEngine.UI), UnityEvent and the drag-handler interfaces, plain: widgets
+// Stand-in for Unity's uGUI (UnityEngine.UI) and UnityEvent, plain: widgets
 // hold the values the game sets, nothing is drawn or laid out; Button.onClick runs its listeners when invoked.
 using System.Collections.Generic;
 
@@ -20,13 +20,8 @@ namespace UnityEngine.Events
     }
 }
 
-namespace UnityEngine.EventSystems
-{
-    public class PointerEventData { }
-    public interface IBeginDragHandler { void OnBeginDrag(PointerEventData eventData); }
-    public interface IDragHandler { void OnDrag(PointerEventData eventData); }
-    public interface IEndDragHandler { void OnEndDrag(PointerEventData eventData); }
-}
+// GUIScreenUser imports the namespace; an empty one is not kept in the assembly, so it holds a marker.
+namespace UnityEngine.EventSystems { internal static class Marker { } }
 
 namespace UnityEngine.UI
 {
@@ -67,19 +62,12 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
-        public class ButtonClickedEvent : UnityEvent { internal Button owner; }
+        public class ButtonClickedEvent : UnityEvent { }
 
-        ButtonClickedEvent click;
+        /// <summary>Not copied by Instantiate: listeners added at run time are not copied in Unity.</summary>
+        [System.NonSerialized] ButtonClickedEvent click;
 
-        /// <summary>
-        /// This button's own event. A copy made by Instantiate that still shares the source's event gets
-        /// a fresh one, as listeners added at run time are not copied in Unity.
-        /// </summary>
-        public ButtonClickedEvent onClick
-        {
-            get { if (click == null || click.owner != this) click = new ButtonClickedEvent { owner = this }; return click; }
-            set { click = value; if (value != null) value.owner = this; }
-        }
+        public ButtonClickedEvent onClick { get { return click ?? (click = new ButtonClickedEvent()); } }
     }
 
     public class ScrollRect : MonoBehaviour

@@ -537,12 +537,7 @@ public static class Boot
     /// <summary>A data file of Assets/Data as a TextAsset (the same Assets folder Resources uses).</summary>
     public static TextAsset Data(string file)
     {
-        string root = Environment.GetEnvironmentVariable("GAME_ASSETS_PATH");
-        if (string.IsNullOrEmpty(root))
-            foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
-                for (var d = new DirectoryInfo(start); d != null && root == null; d = d.Parent)
-                    if (Directory.Exists(System.IO.Path.Combine(d.FullName, "Assets"))) root = System.IO.Path.Combine(d.FullName, "Assets");
-        string path = System.IO.Path.Combine(root ?? "Assets", "Data", file);
+        string path = System.IO.Path.Combine(Resources.Root() ?? "Assets", "Data", file);
         var text = new TextAsset(File.Exists(path) ? File.ReadAllText(path) : "");
         text.name = System.IO.Path.GetFileNameWithoutExtension(file);
         return text;

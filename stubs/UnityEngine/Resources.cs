@@ -26,8 +26,9 @@ namespace UnityEngine
         static string indexRoot;
         static Dictionary<string, string> index;
 
-        /// <summary>Env GAME_ASSETS_PATH, else the first "Assets" folder up from the current dir, else up from the program.</summary>
-        static string Root()
+        /// <summary>The Assets folder: env GAME_ASSETS_PATH, else the first "Assets" folder up from the current dir, else up
+        /// from the program. The start reads its data files there too.</summary>
+        public static string Root()
         {
             var root = Environment.GetEnvironmentVariable("GAME_ASSETS_PATH");
             if (!string.IsNullOrEmpty(root)) return root;

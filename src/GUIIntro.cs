@@ -125,6 +125,17 @@ public class GUIIntro : MonoBehaviour {
     {
       GameManager.Instance.CloseLoadingScreen(true);
       GameManager.Instance.guiElements.scrollerMainMenu.FadeIn();
+
+      // A new day, numbered as the slot saves it, resets the coin price and gives the daily spin.
+      System.DateTime today = TimeManager.Instance.GetDateTime();
+      string currentDay = (today.Year * 365 + today.DayOfYear).ToString();
+      if (ObscuredPrefs.GetString("slot_playDays") != currentDay)
+      {
+        ObscuredPrefs.SetString("slot_playDays", currentDay);
+        ObscuredPrefs.SetInt("slot_coinsToday", 0);
+        ObscuredPrefs.SetInt("slot_spins", ObscuredPrefs.GetInt("slot_spins") + 1);
+        GameManager.Instance.guiElements.shopView.FadeIn(true);
+      }
     }
   }
 

@@ -1525,7 +1525,7 @@ public class GameManager : MonoBehaviour
 					// before new ones are placed.
 					PET.clean = true;
 					
-					yield return new WaitForEndOfFrame();
+					yield return null;
 					
 					PET.execute = true;
 				}
@@ -1535,7 +1535,7 @@ public class GameManager : MonoBehaviour
 					PlaceElementsLocators PEL = obj.GetComponent<PlaceElementsLocators>();
 					PEL.clean = true;
 					
-					yield return new WaitForEndOfFrame();
+					yield return null;
 					
 					PEL.execute = true;
 				}

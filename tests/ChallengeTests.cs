@@ -109,8 +109,7 @@ public class ChallengeTests
     [Fact]
     public void RetiringFromTheRaceThenRematchClosesTheOldChallenge()
     {
-        NewPlayer();
-        BackendManager.Instance.StartCoroutine(BackendManager.Instance.NET_NewChallenge(4));
+        // Retired before any opponent joined: the stand-in opponent takes the win and the rematch.
         Play.Launch();
         ToChallenges();
         int coins = Coins;

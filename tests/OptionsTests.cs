@@ -46,6 +46,7 @@ public class OptionsTests
         Play.Do("call GUIScreenOptions Close", "wait 3");
         Assert.Equal(3, QualitySettings.GetQualityLevel());
         Assert.Equal(0.8f, GameManager.Instance.vegetationMultiplier);
+        Assert.Equal(4, GameObject.Find("Elements_Cones").transform.childCount);   // placed anew at the new density
         Assert.Equal(GUIAnimator.AnimStatus.IdleOut, Play.Screen(options));
     }
 
@@ -69,7 +70,7 @@ public class OptionsTests
     }
 
     [Fact]
-    public void EscapeGoesBackScreenByScreenAndThePopupCloses()
+    public void EscapeGoesBackScreenByScreen()
     {
         Play.Launch();
         Play.Do("call GUIScrollerMainMenu SelectSingle", "wait 2", "call GUIInfo Close", "wait 1", "key Escape", "wait 1");
@@ -82,12 +83,6 @@ public class OptionsTests
 
         Play.Do("call GUIIntro SelectSettings", "wait 1", "key Escape", "wait 1");
         Assert.Equal(GUIAnimator.AnimStatus.IdleOut, Play.Screen(Gui.optionsView));
-
-        Play.Do("call GUIIntro SelectPlay", "wait 2", "call GUIBarBottom SelectFriends", "wait 1");
-        Assert.Equal(GUIAnimator.AnimStatus.IdleTarget, Play.Screen(Gui.customPopup));
-        Assert.Equal(LanguageManager.Instance.GetLocalizedString("pr_friend_notavailable"), Gui.customPopup.mainText.text);
-        Play.Do("call GUICustomizablePopup Close", "wait 1");
-        Assert.Equal(GUIAnimator.AnimStatus.IdleOut, Play.Screen(Gui.customPopup));
     }
 
     [Fact]

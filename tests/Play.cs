@@ -21,7 +21,18 @@ public static class Play
             ObscuredPrefs.SetInt("tutorial_firstTime", 1);
         }
         Relaunch();
-        if (tutorialDone) Do("call GUIIntro SelectPlay", "wait 2");
+        if (tutorialDone)
+        {
+            SlotPlayedToday();
+            Do("call GUIIntro SelectPlay", "wait 2");
+        }
+    }
+
+    /// <summary>Saves today, by the game's clock, as the slot's day, so that GO gives no daily spin.</summary>
+    public static void SlotPlayedToday()
+    {
+        DateTime today = TimeManager.Instance.GetDateTime();
+        ObscuredPrefs.SetString("slot_playDays", (today.Year * 365 + today.DayOfYear).ToString());
     }
 
     /// <summary>Starts the game again on the same save.</summary>

@@ -27,4 +27,25 @@ public class StartTests
         Play.Relaunch();
         Assert.Equal(id, ObscuredPrefs.GetString("user_idLogin"));
     }
+
+    [Fact]
+    public void ANewDayOpensTheSlotWithTheDailySpinAndTheFirstPriceAgain()
+    {
+        Play.Launch();
+        ObscuredPrefs.SetInt("slot_coinsToday", 3);
+        int spins = ObscuredPrefs.GetInt("slot_spins");
+        try
+        {
+            Boot.Server.ClockOffset = 86400;
+            Play.Relaunch();
+            Play.Do("call GUIIntro SelectPlay", "wait 2");
+        }
+        finally { Boot.Server.ClockOffset = 0; }
+
+        GUIScreenShop shop = GameManager.Instance.guiElements.shopView;
+        Assert.Equal(GUIAnimator.AnimStatus.IdleTarget, Play.Screen(shop));
+        Assert.Equal(LanguageManager.Instance.GetLocalizedString("pr_shop_dailyspin"), shop.prizeValue.text);
+        Assert.Equal(spins + 1, ObscuredPrefs.GetInt("slot_spins"));
+        Assert.Equal("250", shop.spinCostText.text);
+    }
 }

@@ -110,6 +110,7 @@ public class TournamentTests
         long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         Boot.Server.ClockOffset = (now + 3 * 86400) / 604800 * 604800 - 3 * 86400 + sinceMonday - now;
         Play.Relaunch();
+        Play.SlotPlayedToday();
         Play.Do("call GUIIntro SelectPlay", "wait 2");
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the game's own server, challenges part: bets between two players over three rounds.
 // A random challenge joins another player's open one of the same bet, else it waits; once its
-// creator has raced round 1 with nobody joined, a stand-in opponent takes the other side and
-// races every round right after the player, in a time drawn near the player's.
+// creator has raced round 1 (or retired) with nobody joined, a stand-in opponent takes the other
+// side and races every round right after the player, in a time drawn near the player's.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -127,9 +127,10 @@ namespace GameServer
             Tick(m);
             if (m.Status == Running || m.Status == Searching)
             {
+                if (m.Status == Searching) JoinBot(m, user);
                 m.Status = Retired;
                 m.AtFault = side;
-                m.Winner = m.P2 == "" ? 0 : 3 - side;
+                m.Winner = 3 - side;
                 Moved(m);
             }
             else if (m.Status == Request)

@@ -141,9 +141,9 @@ public class FuelManager : MonoBehaviour
             {
                 int t = int.Parse(refillTimestamps[i].ToString());
 
-                // The minimum is taken before the due check, so a timestamp removed in this pass
-                // can still become the countdown target.
-                if (t < nextRefillTimestamp || nextRefillTimestamp == 0)
+                // The minimum is taken over the timestamps that are not due yet, so the countdown
+                // goes to the next refill and not to one removed in this pass.
+                if (timestamp < t && (t < nextRefillTimestamp || nextRefillTimestamp == 0))
                 {
                     nextRefillTimestamp = t;
                 }
@@ -404,7 +404,6 @@ public class FuelManager : MonoBehaviour
     public void BuyHalfTime()
     {
         ObscuredPrefs.SetInt("user_fuelHalfTime", 1);
-        SetPreviousTimestampsAsHalf();
         GameManager.Instance.Log("Infinite fast refill has been bought.");
         ActivateHalfTime(86400);
     }

@@ -775,9 +775,8 @@ public class GUIScreenRace : MonoBehaviour
 		{
 			// The level has already been raised by the time this runs, so the requirement of the
 			// level just left sits at index level - 2. For example, at new level 5 the bar fills
-			// against expNeededPerLevel[3]. The clamp keeps level 1 at index 0, but its upper
-			// bound is Count rather than Count - 1.
-			expNeeded = (int)GameManager.Instance.expNeededPerLevel[Mathf.Clamp(GameManager.Instance.GetPlayerLevel() - 2, 0, GameManager.Instance.expNeededPerLevel.Count)];
+			// against expNeededPerLevel[3]. The clamp keeps the index inside the table.
+			expNeeded = (int)GameManager.Instance.expNeededPerLevel[Mathf.Clamp(GameManager.Instance.GetPlayerLevel() - 2, 0, GameManager.Instance.expNeededPerLevel.Count - 1)];
 		}
 		else
 		{
@@ -1277,7 +1276,7 @@ public class GUIScreenRace : MonoBehaviour
 			firstName.text = GameManager.Instance.GetUsername((string)first["fb_first_name"],(string)first["fb_last_name"],(string)first["id_login"]);
 		}
 		firstLevel.text = (string)first["level"];
-		firstTime.text = GameManager.Instance.ConvertSecondsToTime(float.Parse((string)first["score"]));
+		firstTime.text = GameManager.Instance.ConvertSecondsToTime(float.Parse((string)first["score"], System.Globalization.CultureInfo.InvariantCulture));
 		Hashtable customData = (Hashtable)JSON.JsonDecode(WWW.UnEscapeURL((string)first["score_custom"]));
 		try
 		{
@@ -1325,7 +1324,7 @@ public class GUIScreenRace : MonoBehaviour
 			temp.transform.SetParent(leaderboardParent);
 			temp.transform.localScale = Vector3.one;
 			script.position.text = "#" + (int)(double)entry["position"];
-			script.time.text = GameManager.Instance.ConvertSecondsToTime(float.Parse((string)entry["score"]));
+			script.time.text = GameManager.Instance.ConvertSecondsToTime(float.Parse((string)entry["score"], System.Globalization.CultureInfo.InvariantCulture));
 			string t = string.Empty;
 			try
 			{
@@ -1451,7 +1450,7 @@ public class GUIScreenRace : MonoBehaviour
 		{
 			// This uses the same index rule as IncrementExperience, so the bar's starting fill
 			// matches the requirement the fill animation will use.
-			tempStartExp = (int)GameManager.Instance.expNeededPerLevel[Mathf.Clamp(GameManager.Instance.GetPlayerLevel() - 2, 0, GameManager.Instance.expNeededPerLevel.Count)];
+			tempStartExp = (int)GameManager.Instance.expNeededPerLevel[Mathf.Clamp(GameManager.Instance.GetPlayerLevel() - 2, 0, GameManager.Instance.expNeededPerLevel.Count - 1)];
 		}
 		else
 		{

@@ -148,8 +148,6 @@ public class GUIScreenTournament : MonoBehaviour {
 
 	int InitActiveTournament () {
 
-		currentTournament = null;
-
 		System.DateTime today = TimeManager.Instance.GetDateTime();
 		
 		foreach(Tournament t in GameManager.Instance.tournamentList) {
@@ -161,11 +159,12 @@ public class GUIScreenTournament : MonoBehaviour {
 
 		// When fewer than 30 minutes remain, the rest of setup is skipped and the caller gets the
 		// seconds left plus one, always at least 1, so FadeIn takes this as a signal to show the
-		// ladder instead of the track list.
+		// ladder instead of the track list. Between weeks no tournament covers today and the one
+		// shown last stays, so its ended week shows the ladder.
 		span = currentTournament.endDate - TimeManager.Instance.GetDateTime();
 
 		if ( span.TotalMinutes < 30 ) {
-			return (int)span.TotalSeconds + 1;
+			return Mathf.Max((int)span.TotalSeconds + 1, 1);
 		}
 		
 		// Check if this is a new day
@@ -287,7 +286,7 @@ public class GUIScreenTournament : MonoBehaviour {
 				float pScore = 0;
 				ArrayList week_result = (ArrayList)previousTournamentResults["week_result"];
 				// Only the top 20 places are scanned, and weeklyPrizesList is indexed by the same
-				// position. If an entry is missing, the catch leaves pId as "-1", so that index
+				// position; a place past its end wins nothing. If an entry is missing, the catch leaves pId as "-1", so that index
 				// cannot match a player id.
 				for( int i = 0; i < 20; i++ ) {
 					
@@ -306,8 +305,8 @@ public class GUIScreenTournament : MonoBehaviour {
 						playerWeekPosition = i+1;
 						// The prize list values arrive as JSON numbers (double), so they are
 						// unboxed as double before the cast to int.
-						iPrize = (int)(double)GameManager.Instance.weeklyPrizesList[i];
-						pScore = float.Parse( (string)item["week_score"] );
+						iPrize = i < GameManager.Instance.weeklyPrizesList.Count ? (int)(double)GameManager.Instance.weeklyPrizesList[i] : 0;
+						pScore = float.Parse( (string)item["week_score"], System.Globalization.CultureInfo.InvariantCulture );
 						
 						// The prize is added straight to the stored cash and to the lifetime log
 						// counters, then recorded as a local transaction.
@@ -363,8 +362,8 @@ public class GUIScreenTournament : MonoBehaviour {
 					
 					if(pId == playerEmail) {
 						playerDayPosition = i+1;
-						iPrizeDay = (int)(double)GameManager.Instance.dailyPrizesList[i];
-						pScore = float.Parse( (string)item["day_score"] );
+						iPrizeDay = i < GameManager.Instance.dailyPrizesList.Count ? (int)(double)GameManager.Instance.dailyPrizesList[i] : 0;
+						pScore = float.Parse( (string)item["day_score"], System.Globalization.CultureInfo.InvariantCulture );
 						
 						ObscuredPrefs.SetInt("user_cash", (ObscuredPrefs.GetInt("user_cash") + iPrizeDay) );
 						ObscuredPrefs.SetInt("log_cashAbsolute", (ObscuredPrefs.GetInt("log_cashAbsolute") + iPrizeDay));
@@ -496,7 +495,7 @@ public class GUIScreenTournament : MonoBehaviour {
 		}
 
 		foreach( Hashtable item in day_leaderboard ) {
-			float score = float.Parse( (string)item["day_score"] ) * GameManager.Instance.metersMultiplier;
+			float score = float.Parse( (string)item["day_score"], System.Globalization.CultureInfo.InvariantCulture ) * GameManager.Instance.metersMultiplier;
 
 			if(score > topScore) {
 				topScore = score;
@@ -538,7 +537,7 @@ public class GUIScreenTournament : MonoBehaviour {
 				// Track entries and week_score_N keys are matched by child order, with N counting
 				// from 1. This relies on the children being in the same order as
 				// currentTournament.tracks.
-				float score = float.Parse( (string)bestPlayer["week_score_" + iCounter] );
+				float score = float.Parse( (string)bestPlayer["week_score_" + iCounter], System.Globalization.CultureInfo.InvariantCulture );
 				
 				float playerWeekTimeForTrack = GameManager.Instance.GetPlayerTimeForTournamentTrackId(item.GetComponent<GUITournamentTrack>()._trackID);
 				
@@ -584,7 +583,7 @@ public class GUIScreenTournament : MonoBehaviour {
 		markerLast_startKm = markerLast_km;
 		markerLast_startPos = markerLast_endPos;
 		
-		markerBest_startKm = markerBest_endKm;	
+		markerBest_startKm = markerBest_km;	
 		
 		// Assign the correct values
 		markerYou_endKm = playerScore;

@@ -100,9 +100,9 @@ public class GUIScreenTournamentLadder : MonoBehaviour
             {
                 // The three week scores are summed and shown as one total time, e.g. 61.5 + 60.2 +
                 // 62.3 = 184.0 seconds.
-                float secondsCount = float.Parse((string)entryData["week_score_1"]) + 
-                    float.Parse((string)entryData["week_score_2"]) + 
-                        float.Parse((string)entryData["week_score_3"]);
+                float secondsCount = float.Parse((string)entryData["week_score_1"], System.Globalization.CultureInfo.InvariantCulture) + 
+                    float.Parse((string)entryData["week_score_2"], System.Globalization.CultureInfo.InvariantCulture) + 
+                        float.Parse((string)entryData["week_score_3"], System.Globalization.CultureInfo.InvariantCulture);
                 time = GameManager.Instance.ConvertSecondsToTime(secondsCount);
 
                 // The local player's row uses the player's own username instead of the name built
@@ -283,7 +283,7 @@ public class GUIScreenTournamentLadder : MonoBehaviour
 
         // Inside the results phase, going back returns to the main menu instead of the page opened
         // before.
-        if (secondsLeft < (15 * 60 * 2) && secondsLeft > 0)
+        if (secondsLeft <= (15 * 60 * 2))
         {
             AkSoundEngine.PostEvent("environment_on", GameManager.Instance.gameObject);
             GameManager.Instance.guiElements.scrollerMainMenu.FadeIn(2);

@@ -302,7 +302,7 @@ public class GUIScreenUser : MonoBehaviour {
 		float value = 0f;
 
 		for(int i=0; i<singlePerformance.Length; i++){
-			value += float.Parse(singlePerformance[i]);
+			value += float.Parse(singlePerformance[i], System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		value /= singlePerformance.Length;

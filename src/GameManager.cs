@@ -718,8 +718,8 @@ public class GameManager : MonoBehaviour
 		ObscuredPrefs.SetFloat("user_exp", 0);
 		
 		//give offline money
-		ObscuredPrefs.SetInt("user_coins", 25252525);
-		ObscuredPrefs.SetInt("user_cash", 25252525);
+		ObscuredPrefs.SetInt("user_coins", 2300);
+		ObscuredPrefs.SetInt("user_cash", 0);
 		ObscuredPrefs.SetInt("log_coinsAbsolute", 2300);
 		ObscuredPrefs.SetInt("log_cashAbsolute", 0);
 		
@@ -1008,7 +1008,8 @@ public class GameManager : MonoBehaviour
 	
 	/// <summary>
 	/// Levels use cumulative thresholds. With needs of 100 and 200, experience 150 passes 100 but
-	/// is under 300, so the level is 2. The result is clamped to 1-101.
+	/// is under 300, so the level is 2; past every threshold it is the last level. The result is
+	/// clamped to 1-101.
 	/// </summary>
 	public int GetPlayerLevel()
 	{
@@ -1023,7 +1024,7 @@ public class GameManager : MonoBehaviour
 			}
 		}
 		
-		return 1;	//start
+		return Mathf.Clamp(expNeededPerLevel.Count, 1, 101);	//past every threshold: the last level
 	}
 	
 	public int GetExperienceGain()
@@ -1099,7 +1100,7 @@ public class GameManager : MonoBehaviour
 			if (entry.Key.ToString() == trackId)
 			{
 				Hashtable track = (Hashtable)entry.Value;
-				return float.Parse((string)track["time"]);
+				return float.Parse((string)track["time"], System.Globalization.CultureInfo.InvariantCulture);
 			}
 		}
 		
@@ -1350,7 +1351,7 @@ public class GameManager : MonoBehaviour
 		string Seconds = t.Seconds.ToString("00");
 		string Minutes = t.Minutes.ToString("0");
 		
-		if (t.Minutes > 9) return "9'59\"999"; // more than 9 minutes: cap at maximum displayable time
+		if ((int)t.TotalMinutes > 9) return "9'59\"999"; // more than 9 minutes: cap at maximum displayable time
 		
 		return Minutes + "'" + Seconds + "\"" + MilliSeconds;
 	}
@@ -1462,7 +1463,7 @@ public class GameManager : MonoBehaviour
 			}
 			else
 			{
-				lastRaces[i] = value.ToString("F1");
+				lastRaces[i] = value.ToString("F1", System.Globalization.CultureInfo.InvariantCulture);
 				newString = newString + lastRaces[i];
 			}
 		}

@@ -239,7 +239,7 @@ public class LogManager : MonoBehaviour {
 			storedLogs.Add(s);
 		}
 
-		storedLogs.Add(json);
+		storedLogs.Add(json.Replace("|", "\\u007c"));	//'|' only occurs inside strings, where the escape reads the same
 		
 		string tempComposedList = string.Empty;
 		for(int i = 0; i < storedLogs.Count; i++) {

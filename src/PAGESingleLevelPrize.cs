@@ -63,7 +63,7 @@ public class PAGESingleLevelPrize : MonoBehaviour
 	
 	/// <summary>
 	/// Prize for the level just reached: index pLevel-2, so level 2 uses entry 0. A level past the
-	/// end of the table makes the clamped index equal Count, which is out of range.
+	/// end of the table uses the last entry.
 	/// </summary>
 	public void SetPrize(){
 		
@@ -77,8 +77,8 @@ public class PAGESingleLevelPrize : MonoBehaviour
 		
 		//assign prizeType and prize quantities according to player level
 		int pLevel = GameManager.Instance.GetPlayerLevel();
-		prizeType = (string)GameManager.Instance.prizeTypePerLevel[Mathf.Clamp(pLevel-2, 0, GameManager.Instance.prizeTypePerLevel.Count)];
-		prizeQuantity = (string)GameManager.Instance.prizeQuantityPerLevel[Mathf.Clamp(pLevel-2, 0, GameManager.Instance.prizeQuantityPerLevel.Count)];
+		prizeType = (string)GameManager.Instance.prizeTypePerLevel[Mathf.Clamp(pLevel-2, 0, GameManager.Instance.prizeTypePerLevel.Count-1)];
+		prizeQuantity = (string)GameManager.Instance.prizeQuantityPerLevel[Mathf.Clamp(pLevel-2, 0, GameManager.Instance.prizeQuantityPerLevel.Count-1)];
 		
 		//Assign special prize type
 		specialPrize = VerifySpecialPrize(prizeType);

@@ -62,7 +62,8 @@ public class BackendTests : System.IDisposable
         Run(Backend.NET_SendScore("101", 20.5f, "ghost"));
         Assert.Equal(0, ObscuredPrefs.GetInt("trk_101_update"));
 
-        ToTrack101();
+        // On a device whose numbers have a decimal comma.
+        Play.CommaDecimals(() => ToTrack101());
         GUIScreenRace race = Gui.singleRaceView;
         Assert.Equal("101", (string)GameManager.Instance.selectedTrack.trackID);
         Assert.Equal(GameManager.Instance.GetPlayerUsername(), race.firstName.text);

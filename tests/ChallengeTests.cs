@@ -111,6 +111,7 @@ public class ChallengeTests
     {
         // Retired before any opponent joined: the stand-in opponent takes the win and the rematch.
         Play.Launch();
+        ObscuredPrefs.SetInt("user_coins", 10000);
         ToChallenges();
         int coins = Coins;
         Play.Do("call GUIScreenChallenge NewChallenge5K", "wait 1", "call GUIScreenChallengeDetail PressBubbleButton", "wait 5");

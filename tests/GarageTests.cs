@@ -128,6 +128,10 @@ public class GarageTests
         Assert.Equal("7", user.wonRacesSingle.text);
         Assert.Equal("it", user.userFlag.texture.name);
         Assert.Same(user.statArrow_1, user.statArrowImage.sprite);
+        // A race's performance kept and read back on a device whose numbers have a decimal comma.
+        Play.CommaDecimals(() => GameManager.Instance.UpdatePlayerPerformance(0.3f));
+        Assert.Equal("1,1,1,1,0.9,0.9,0.9,0.9,0.9,0.3", ObscuredPrefs.GetString("user_lastRaces"));
+        Play.CommaDecimals(() => Assert.Equal(0.88f, user.CalculatePlayerPerformance(false), 3));
 
         ObscuredPrefs.SetInt("settings_miles", 1);
         Play.Do("call GUIScreenUser GoBack", "wait 1", "call GUIBarBottom SelectUser", "wait 1");

@@ -1,6 +1,7 @@
 // Test helper: launches the game as the start does (its own boot scene builder and player loop), on a
 // save of its own, and runs the start's commands.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 using CodeStage.AntiCheat.ObscuredTypes;
@@ -59,6 +60,15 @@ public static class Play
     public static GUIAnimator.AnimStatus Screen(Component screen)
     {
         return screen.transform.FindChild("AnimationHandle").GetComponent<GUIAnimator>().animStatus;
+    }
+
+    /// <summary>Runs the steps on a device whose numbers have a decimal comma (German).</summary>
+    public static void CommaDecimals(Action steps)
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { steps(); }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     public static T Get<T>() where T : Component { return (T)Program.Find(typeof(T).Name).GetComponent(typeof(T)); }

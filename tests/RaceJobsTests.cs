@@ -143,6 +143,10 @@ public class RaceJobsTests
         Assert.Equal(2, GameManager.Instance.GetPlayerLevel());
         Assert.Equal("2", Gui.singleRaceView.starLevel.text);
         Assert.Equal(spins + 3, ObscuredPrefs.GetInt("slot_spins"));   // levelValues line 1: slot,3
+
+        // Past every level's threshold the player stays at the last level.
+        ObscuredPrefs.SetInt("user_exp", ExpFor(GameManager.Instance.expNeededPerLevel.Count + 1));
+        Assert.Equal(101, GameManager.Instance.GetPlayerLevel());   // levelValues has 101 lines
     }
 
     [Fact]
@@ -171,6 +175,7 @@ public class RaceJobsTests
         ObscuredPrefs.SetInt("trk_101_stars", 1);
         ObscuredPrefs.SetInt("trk_110_stars", 1);
         ObscuredPrefs.SetInt("trk_210_stars", 1);
+        ObscuredPrefs.SetInt("user_cash", 100);
         Play.Do("call GUIScrollerMainMenu SelectSingle", "wait 2", "call ITEMScenery SelectThis", "wait 2");
         Assert.Equal("70", Play.Get<GUIScrollerSelectTrack>().unlockBubbleCircuit.priceText.text);   // 90 - 10 for each starred track
         int cash = ObscuredPrefs.GetInt("user_cash");

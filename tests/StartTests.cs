@@ -13,6 +13,8 @@ public class StartTests
         Assert.Equal("101", (string)GameManager.Instance.selectedTrack.trackID);
         Assert.Equal(30, GameManager.Instance.availableTracks.Count);
         Assert.True(Play.Get<GUIIntro>().gameObject.activeInHierarchy);
+        Assert.Equal(2300, ObscuredPrefs.GetInt("user_coins"));
+        Assert.Equal(0, ObscuredPrefs.GetInt("user_cash"));
     }
 
     [Fact]

@@ -72,27 +72,50 @@ public class TournamentTests
     public void LadderShowsTheWeeksTotalTimesAndPrizes()
     {
         Play.Launch();
-        // Four other players log in with this week's times.
+        // Four other players log in with this week's times and today's distances.
         string custom = GameManager.Instance.CompressString("{\"tour_weekData\":\"{}\"}"), week = ((Tournament)GameManager.Instance.tournamentList[0]).id.ToString();
+        int day = TimeManager.Instance.GetDateTime().DayOfYear;
         var names = new List<string>();
         for (int i = 1; i <= 4; i++)
         {
-            string body = "{'new_account':true,'tour':{'week_id':" + week + ",'week_scores':['" + (40 + i) + "','50','60.5'],'custom':'" + custom + "'}}";
+            string body = "{'new_account':true,'tour':{'week_id':" + week + ",'week_scores':['" + (40 + i) + "','50','60.5'],'custom':'" + custom + "','day_id':" + day + ",'day_score':" + (1000 + i) + ".5}}";
             WWW login = new WWW(Boot.ServerUrl + "login", Encoding.UTF8.GetBytes(body.Replace('\'', '"')));
             names.Add("Guest_" + ((Hashtable)JSON.JsonDecode(login.text))["id_login"]);
         }
-        Play.Do("call GUIScrollerMainMenu SelectTournament", "wait 2", "call GUIInfo Close", "wait 1", "call GUIBarBottom SelectLadder", "wait 1");
+        // A device whose numbers have a decimal comma reads the server's decimal points all the same.
+        Play.CommaDecimals(() =>
+        {
+            Play.Do("call GUIScrollerMainMenu SelectTournament", "wait 2", "call GUIInfo Close", "wait 1");
+            Assert.Equal(GameManager.Instance.ConvertSecondsToTime(60.5f), GameObject.Find("TourTrack_2").GetComponent<GUITournamentTrack>().bestTimeText.text);
+            Assert.Equal((1004.5f * 0.12f).ToString("N1") + " km", Gui.tournamentView.markerBestKm.text);
+            Play.Do("call GUIBarBottom SelectLadder", "wait 1");
 
-        GUIScreenTournamentLadder ladder = Gui.tournamentLadderView;
-        Assert.Equal(GUIAnimator.AnimStatus.IdleTarget, Play.Screen(ladder));
-        var rows = ladder.entriesPodium.Concat(ladder.entriesList.Cast<Transform>().Select(t => t.GetComponent<GUITournamentEntry>())).ToList();
-        Assert.Equal(names, rows.Take(4).Select(e => e.username.text));
-        Assert.Equal(GameManager.Instance.ConvertSecondsToTime(41 + 50 + 60.5f), rows[0].time.text);
-        Assert.Equal(new[] { "500", "300", "200", "150", "120" }, rows.Take(5).Select(e => e.prize.text));
-        Assert.Equal("-", rows[4].username.text);
+            GUIScreenTournamentLadder ladder = Gui.tournamentLadderView;
+            Assert.Equal(GUIAnimator.AnimStatus.IdleTarget, Play.Screen(ladder));
+            var rows = ladder.entriesPodium.Concat(ladder.entriesList.Cast<Transform>().Select(t => t.GetComponent<GUITournamentEntry>())).ToList();
+            Assert.Equal(names, rows.Take(4).Select(e => e.username.text));
+            Assert.Equal(GameManager.Instance.ConvertSecondsToTime(41 + 50 + 60.5f), rows[0].time.text);
+            Assert.Equal(new[] { "500", "300", "200", "150", "120" }, rows.Take(5).Select(e => e.prize.text));
+            Assert.Equal("-", rows[4].username.text);
+        });
 
         Play.Do("call GUIScreenTournamentLadder GoBack", "wait 1");
         Assert.Equal(GUIAnimator.AnimStatus.IdleTarget, Play.Screen(Gui.tournamentView));
+    }
+
+    [Fact]
+    public void ARaceLeftAfterTheWeeksEndShowsItsLadderThenTheMenu()
+    {
+        Play.Launch();
+        try
+        {
+            // Sunday 23:29:00, a minute before the results phase: a race paused until the week is over.
+            RelaunchAt(7 * 86400 - 1860);
+            Play.Do("call GUIScrollerMainMenu SelectTournament", "wait 2", "call GUIInfo Close", "wait 1", "call TourTrack_0 PressThis", "wait 4",
+                    "call GUIScreenRace SelectBeginRace", "wait 5", "key Escape", "wait 1860", "call GUIScreenPause SelectExit", "wait 8");
+            Assert.Equal(GUIAnimator.AnimStatus.IdleTarget, Play.Screen(Gui.scrollerMainMenu));
+        }
+        finally { Boot.Server.ClockOffset = 0; }
     }
 
     /// <summary>Opens a tournament track with the given command and drives it to the finish.</summary>

@@ -40,11 +40,11 @@ public class GUIFitText : MonoBehaviour
 		// either axis. Between those bounds it stays put, so it does not flip each check.
 		if (myRect.rect.width < parentRect.rect.width * 0.8f) {
 			if (myRect.rect.height < parentRect.rect.height * 0.8f){
-				myText.fontSize = Mathf.Clamp (myText.fontSize + 3, minSize, maxSize + 1);
+				myText.fontSize = Mathf.Clamp (myText.fontSize + 3, minSize, maxSize);
 			}
 		} 
 		if (myRect.rect.width > parentRect.rect.width || myRect.rect.height > parentRect.rect.height) {
-			myText.fontSize = Mathf.Clamp (myText.fontSize - 3, minSize, maxSize + 1);
+			myText.fontSize = Mathf.Clamp (myText.fontSize - 3, minSize, maxSize);
 		}
         
 	}

@@ -46,7 +46,6 @@ public class GUIFlowItem : MonoBehaviour
     {
         image = transform.FindChild( "Icon" ).GetComponent<SpriteRenderer>();
         myTransform = GetComponent<Transform>();
-        myTransform.position = new Vector3( fromPos.x, fromPos.y, 0 );
         myTransform.localScale *= itemScale;
         startScale = myTransform.localScale.x;
 
@@ -95,6 +94,8 @@ public class GUIFlowItem : MonoBehaviour
                     break;
             }
         }
+
+        myTransform.position = new Vector3( fromPos.x, fromPos.y, 0 );
 
         // Icons with an Animator start at a random frame so a group of them does not animate in
         // step.

@@ -178,7 +178,7 @@ public class GUIScreenChallengeDetail : MonoBehaviour
 		P2_usernameContainer.SetActive(true);
 
 		//reset
-		buttonLink.SetActive(false);
+		buttonLink.SetActive(true);
 
 
 		foreach (Hashtable data in FriendsManager.Instance.linkedFriendsList)
@@ -339,7 +339,7 @@ public class GUIScreenChallengeDetail : MonoBehaviour
 			SetupTimes();
 			SetupDots();
 			challengeStatusText.text = string.Format(LanguageManager.Instance.GetLocalizedString("pr_chal_racexofy_2p"),challenge.currentRound,challenge.rounds.Count) + " - " +LanguageManager.Instance.GetLocalizedString("pr_chal_yourturn");
-			ribbonText.text = LanguageManager.Instance.GetLocalizedString("go").ToString();
+			ribbonText.text = LanguageManager.Instance.GetLocalizedString("go").ToUpper();
 			if (viewMode == ViewMode.Standard)
 			{
 				P1_timeLeftObject.SetActive(true);
@@ -667,7 +667,7 @@ public class GUIScreenChallengeDetail : MonoBehaviour
 			{
 				// Covers only checkmarks at or after the current round; in a retired challenge
 				// those rounds were never raced.
-				if (i >= challenge.currentRound)
+				if (i >= challenge.currentRound-1)
 				{
 					dotsGroup.transform.GetChild(i).GetChild(0).GetComponent<Image>().color = new Color(1f,1f,1f,0f);
 				}
@@ -719,10 +719,9 @@ public class GUIScreenChallengeDetail : MonoBehaviour
 			if (Random.Range(0,5) != 0)
 			{
 				// The index walks forward from a random offset and wraps with Mathf.Repeat over
-				// Length-1. Example: with 20 textures and offset 37, avatar 0 gets index 37 mod 19
-				// = 18. The last texture is never picked, and the array must hold at least two
-				// entries or the modulus is zero.
-				f.texture = AvatarManager.Instance.fakeRollerAvatars[(int)Mathf.Repeat(startingRandomIndex+i,(float)AvatarManager.Instance.fakeRollerAvatars.Length-1)];
+				// Length. Example: with 20 textures and offset 37, avatar 0 gets index 37 mod 20
+				// = 17.
+				f.texture = AvatarManager.Instance.fakeRollerAvatars[(int)Mathf.Repeat(startingRandomIndex+i,(float)AvatarManager.Instance.fakeRollerAvatars.Length)];
 			}
 			else
 			{

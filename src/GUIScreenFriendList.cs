@@ -257,7 +257,6 @@ public class GUIScreenFriendList : MonoBehaviour
         LanguageManager.Instance.GetLocalizedString("ok"),
         LanguageManager.Instance.GetLocalizedString("pr_friend_request_sent"),
         false);
-        GameManager.Instance.guiElements.customPopup.FadeOut();
     }
 
     /// <summary>

@@ -390,8 +390,8 @@ public class GUIScreenGarage : MonoBehaviour
             case Part.Brake : currentCost = brakeCost; break;
         }
 
-        // Coins are taken at once, but the usage value is reset in DoRepair after a 0.1 s delay.
-        // Until then the car still shows the old wear.
+        // Coins are taken and the usage value is reset in DoRepair at once; the car shows the old
+        // wear until the interface is redrawn 0.1 s later.
         if (ObscuredPrefs.GetInt ("user_coins") >= currentCost) 
         {
             ObscuredPrefs.SetInt ("user_coins", ObscuredPrefs.GetInt ("user_coins") - currentCost);
@@ -417,15 +417,11 @@ public class GUIScreenGarage : MonoBehaviour
     }
 
     /// <summary>
-    /// This starts 0.1 s after payment, and the repair sound plays only after that delay. The usage
-    /// value is set to zero and saved before the interface reads it back.
+    /// The usage value is set to zero and saved at payment, so a second tap finds the part
+    /// repaired; the repair sound and the interface follow 0.1 s later.
     /// </summary>
     private IEnumerator DoRepair(Part repairPart)
     {
-        yield return new WaitForSeconds(0.1f);
-
-        AkSoundEngine.PostEvent("repair_play", GameManager.Instance.gameObject);
-
         Hashtable selectedCar = GameManager.Instance.GetSelectedCar();
 
         switch (repairPart) 
@@ -438,6 +434,10 @@ public class GUIScreenGarage : MonoBehaviour
         }
         
         GameManager.Instance.SaveCar(selectedCar);
+
+        yield return new WaitForSeconds(0.1f);
+
+        AkSoundEngine.PostEvent("repair_play", GameManager.Instance.gameObject);
 
         // UpdateRepairInterface already calls UpdateRepairData before it draws. The second call
         // leaves the cost fields current for the next RepairAll.

@@ -507,7 +507,7 @@ public class GUIScreenOptions : MonoBehaviour {
     // Check for back button and conditions
     if (this.animator.gameObject.activeInHierarchy && this.animator.animStatus == GUIAnimator.AnimStatus.IdleTarget && Input.GetKeyDown(KeyCode.Escape) && !GameManager.Instance.guiElements.inputBlocker.activeSelf)
     {
-      this.FadeOut();
+      this.Close();
     }
   }
 

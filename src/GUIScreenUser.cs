@@ -501,7 +501,7 @@ public class GUIScreenUser : MonoBehaviour {
 
 			if(car.selectedCarID == id && car.playerCar){
 				car.Select();
-				scrollRect.verticalNormalizedPosition = 1f - (1f/carScroller.transform.childCount * car.index);
+				scrollRect.verticalNormalizedPosition = 1f - (1f/(carScroller.transform.childCount-1) * car.index);
 				break;
 			}
 		}

@@ -82,7 +82,7 @@ public class GUISnapScroller : MonoBehaviour
 				// Eases a fixed 0.25 of the way each step toward the target's normalized position.
 				scroller.horizontalNormalizedPosition = Mathf.SmoothStep(scroller.horizontalNormalizedPosition, 1.0f / (max - 1) * target, 0.25f);
 				
-				if (scroller.horizontalNormalizedPosition > target-0.001f && scroller.horizontalNormalizedPosition < target+0.001f)
+				if (scroller.horizontalNormalizedPosition > 1.0f / (max - 1) * target-0.001f && scroller.horizontalNormalizedPosition < 1.0f / (max - 1) * target+0.001f)
 				{
 					scrollToTarget = false;
 				}
@@ -140,7 +140,7 @@ public class GUISnapScroller : MonoBehaviour
 			{
 				scroller.verticalNormalizedPosition = Mathf.SmoothStep(scroller.verticalNormalizedPosition, 1.0f / (max - 1) * target, 0.25f);
 				
-				if (scroller.verticalNormalizedPosition > target-0.001f && scroller.verticalNormalizedPosition < target+0.001f)
+				if (scroller.verticalNormalizedPosition > 1.0f / (max - 1) * target-0.001f && scroller.verticalNormalizedPosition < 1.0f / (max - 1) * target+0.001f)
 				{
 					scrollToTarget = false;
 				}

@@ -60,7 +60,14 @@ public class ChallengeTests
     public void ChallengeRoundIsRacedAmongObstaclesAndItsWinnerShown()
     {
         Play.Launch();
-        ToChallenges();
+        // The first visit's tutorial pages: slid on by the page's button, then swiped back to the first.
+        Play.Do("call GUIScrollerMainMenu SelectChallenge", "wait 2", "call INFO_TextImage PressForceSlide", "wait 1");
+        GUISnapScroller pages = Play.Get<GUIInfo>().scroller;
+        Assert.Equal(1, pages.currentIndex);
+        pages.scroller.horizontalNormalizedPosition = 0f;
+        Play.Do("wait 1");
+        Assert.Equal(0, pages.currentIndex);
+        Play.Do("call GUIInfo Close", "wait 1");
         Play.Do("call GUIScreenChallenge NewChallenge200", "wait 7");
         GUIScreenChallengeDetail detail = Gui.challengeDetailView;
         Assert.Equal(ENTRYChallenge.ChallengeStatus.InitTurnPlayer, detail.challengeStatus);

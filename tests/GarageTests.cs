@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
@@ -107,6 +108,18 @@ public class GarageTests
         Assert.Equal(500, ObscuredPrefs.GetInt("user_coins"));
         Assert.Equal("0", (string)GameManager.Instance.GetUserCarByID("301")["purchased"]);
         Assert.Equal(GUIAnimator.AnimStatus.IdleTarget, Play.Screen(Gui.shopView));
+
+        // Every car owned and the last one selected: the list opens centred on it.
+        Play.Do("call GUIScreenShop GoBack", "wait 1", "call GUIScreenUser GoBack", "wait 1");
+        foreach (GameObject car in GameManager.Instance.availableCars) Gui.userView.AddCar(car.GetComponent<Car>().ID, 1, 0);
+        Hashtable cars = (Hashtable)JSON.JsonDecode(ObscuredPrefs.GetString("user_cars"));
+        foreach (Hashtable car in cars.Values) car["purchased"] = "1";
+        ObscuredPrefs.SetString("user_cars", JSON.JsonEncode(cars));
+        GameManager.Instance.UpdateCarList();
+        Play.Do("wait 0.1");
+        ObscuredPrefs.SetInt("user_selectedCar", int.Parse(Gui.userView.carScroller.GetComponentsInChildren<ENTRYUserCar>().Last(c => c.playerCar).selectedCarID));
+        Play.Do("call GUIBarBottom SelectUser", "wait 2");
+        Assert.True(Gui.userView.buttonSelected.activeSelf);
     }
 
     [Fact]

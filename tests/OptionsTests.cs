@@ -81,8 +81,10 @@ public class OptionsTests
         Assert.Equal(GUIAnimator.AnimStatus.IdleOut, Play.Screen(Gui.scrollerMainMenu));
         Assert.Equal(GUIAnimator.AnimStatus.IdleTarget, Play.Screen(Gui.introView));
 
-        Play.Do("call GUIIntro SelectSettings", "wait 1", "key Escape", "wait 1");
+        // The back key closes as the close button does: a new quality is applied.
+        Play.Do("call GUIIntro SelectSettings", "wait 1", "call GUIScreenOptions SwitchGraphicsQuality", "key Escape", "wait 3");
         Assert.Equal(GUIAnimator.AnimStatus.IdleOut, Play.Screen(Gui.optionsView));
+        Assert.Equal(3, QualitySettings.GetQualityLevel());
     }
 
     [Fact]

@@ -369,7 +369,7 @@ public class GUIScrollerMainMenu : MonoBehaviour
     {
         // Stops a positioning still in progress so two coroutines do not fight over the scroll.
         StopCoroutine("DoSetScrollerPosition");
-        StartCoroutine(DoSetScrollerPosition(target));
+        StartCoroutine("DoSetScrollerPosition", target);
     }
 
     IEnumerator DoSetScrollerPosition(int target)

@@ -306,7 +306,7 @@ public class GUIScrollerSelectTrack : MonoBehaviour
     public void SetScrollerPosition(int target)
     {
         StopCoroutine("DoSetScrollerPosition");
-        StartCoroutine(DoSetScrollerPosition(target));
+        StartCoroutine("DoSetScrollerPosition", target);
     }
 
     private IEnumerator DoSetScrollerPosition(int target)

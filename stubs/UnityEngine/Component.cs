@@ -48,11 +48,14 @@ namespace UnityEngine
         /// <summary>Runs the routine at once up to its first yield; null (and an error) on an inactive object.</summary>
         public Coroutine StartCoroutine(IEnumerator routine) { return PlayerLoop.StartCoroutine(this, routine, null); }
 
-        public Coroutine StartCoroutine(string methodName)
+        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
+
+        /// <summary>The named routine, given the value as its one parameter when there is one.</summary>
+        public Coroutine StartCoroutine(string methodName, object value)
         {
-            var m = PlayerLoop.FindMethod(GetType(), methodName, 0);
+            var m = PlayerLoop.FindMethod(GetType(), methodName, value == null ? 0 : 1);
             if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-            return PlayerLoop.StartCoroutine(this, (IEnumerator)PlayerLoop.Invoke(this, m, null), methodName);
+            return PlayerLoop.StartCoroutine(this, (IEnumerator)PlayerLoop.Invoke(this, m, value == null ? null : new[] { value }), methodName);
         }
 
         /// <summary>Stops the coroutines of this behaviour started by that name.</summary>

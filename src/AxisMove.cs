@@ -17,10 +17,10 @@ public class AxisMove : MonoBehaviour {
 				transform.position += transform.forward*offset*Mathf.Sign(speed);
 				break;
 			case Axis.left:
-				transform.position += transform.forward*offset*Mathf.Sign(speed);
+				transform.position += -transform.right*offset*Mathf.Sign(speed);
 				break;
 			case Axis.up:
-				transform.position += transform.forward*offset*Mathf.Sign(speed);
+				transform.position += transform.up*offset*Mathf.Sign(speed);
 				break;
 		}
 		// progress starts at offset, so the shift applied at start counts toward the limit.
@@ -34,10 +34,10 @@ public class AxisMove : MonoBehaviour {
 				transform.position+=transform.forward*(speed/2f);
 				break;
 			case Axis.left:
-				transform.position+=transform.forward*(speed/2f);
+				transform.position+=-transform.right*(speed/2f);
 				break;
 			case Axis.up:
-				transform.position+=transform.forward*(speed/2f);
+				transform.position+=transform.up*(speed/2f);
 				break;
 		}
 		

@@ -19,7 +19,7 @@ public class BetterTerrain : MonoBehaviour {
 			
 			if(j>=3) {
 				if(offset==1f) {
-					offset=0f;
+					offset=Random.Range(0.9f,1.1f);
 				}
 				else {
 					offset=1f;

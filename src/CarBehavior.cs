@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using CodeStage.AntiCheat.ObscuredTypes;
+using System.Globalization;
 
 public class CarBehavior : MonoBehaviour
 {
@@ -607,16 +608,15 @@ public class CarBehavior : MonoBehaviour
 	
 	private void GetSplinePercent ()
 	{
-		// Progress is searched only in a short window ahead, which keeps the lookup cheap and
-		// stops a jump to a nearby part of the track.
+		// Progress is searched only in a short window from the last percent forward, which keeps
+		// the lookup cheap and stops a jump to a nearby part of the track.
 		oldPercent = percent;
 
-		minPercent = Mathf.Clamp01 (percent + (percentCalcRadius / 2));
+		minPercent = Mathf.Clamp01 (percent);
 		maxPercent = Mathf.Clamp01 (percent + percentCalcRadius);
 
-		// Near the end of the lap the look-ahead window would clamp to [1,1], so it wraps to the
-		// start of the spline instead. The window starts half a radius ahead of the last percent,
-		// which is why the car is assumed to move forward between samples.
+		// At the end of the lap the window would clamp to [1,1], so it wraps to the start of the
+		// spline instead. The window starts at the last percent, so a car that stands keeps it.
 		if (minPercent >= 1 - (percentCalcRadius / trackLength))
 		{
 			minPercent = 0;
@@ -652,14 +652,14 @@ public class CarBehavior : MonoBehaviour
 		{
 			if (ghostData == string.Empty)
 			{
-				// Each ghost sample is percent plus completed loops, with three decimals. For
-				// example, loop 2 at 0.4567 is stored as "2.457". The first sample has no leading
-				// comma, so the string stays a plain comma-separated list.
-				ghostData += ((float)percent + (int)splineLoops).ToString ("F3");
+				// Each ghost sample is percent plus completed loops, with three dot decimals on any
+				// device culture. For example, loop 2 at 0.4567 is stored as "2.457". The first
+				// sample has no leading comma, so the string stays a plain comma-separated list.
+				ghostData += ((float)percent + (int)splineLoops).ToString ("F3", CultureInfo.InvariantCulture);
 			}
 			else
 			{
-				ghostData += "," + ((float)percent + (int)splineLoops).ToString ("F3");
+				ghostData += "," + ((float)percent + (int)splineLoops).ToString ("F3", CultureInfo.InvariantCulture);
 			}
 		}
 		
@@ -1265,8 +1265,8 @@ public class CarBehavior : MonoBehaviour
 		}
 		
 		vehicleFall = Mathf.SmoothStep (vehicleFall, 0, 0.7f);
-		vehicleRoll = Mathf.SmoothStep (vehicleFall, 0f, 0.3f);
-		vehiclePitch = Mathf.SmoothStep (vehicleFall, 0f, 0.3f);
+		vehicleRoll = Mathf.SmoothStep (vehicleRoll, 0f, 0.3f);
+		vehiclePitch = Mathf.SmoothStep (vehiclePitch, 0f, 0.3f);
 		
 		carModel.transform.localEulerAngles = new Vector3 (vehiclePitch + vehicleFall, 0, vehicleRoll);
 		
@@ -1553,7 +1553,7 @@ public class CarBehavior : MonoBehaviour
 	
 	private void EvaluateDopplerEffect ()
 	{
-		prevDopplerDistance = dopplerDistance;
+		prevDopplerDistance = newDistance;
 		
 		// Doppler value is the change in distance since the last call to a point 50 units below
 		// the listener.

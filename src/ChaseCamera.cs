@@ -27,6 +27,8 @@ public class ChaseCamera : MonoBehaviour
 		cam.localPosition = new Vector3(45f, 60f, -45f);
 		cam.localEulerAngles = new Vector3(43f, 315f, 0f);
 		cameraScript = cam.GetComponent<Camera>();
+		wGain = Screen.width / 1.7f;
+		hGain = Screen.height / 1.7f;
 	}
 
 	//CALLED IN THE START - DO NOT TOUCH
@@ -65,11 +67,11 @@ public class ChaseCamera : MonoBehaviour
 		}
 		
 		// Checks up to 250 elements per frame before yielding. With fewer elements the batch is
-		// count - 1; a single element makes it 0 and the modulo divides by zero.
+		// count - 1, at least 1.
 		int maxCount = 250;
 		
 		if (GameManager.Instance.sceneryElements.Count < maxCount)
-			maxCount = GameManager.Instance.sceneryElements.Count - 1;
+			maxCount = Mathf.Max(1, GameManager.Instance.sceneryElements.Count - 1);
 		
 		int i = 0;
 		while (i < GameManager.Instance.sceneryElements.Count)
@@ -94,10 +96,11 @@ public class ChaseCamera : MonoBehaviour
 				yield return new WaitForSeconds(0.01666667f);
 			}
 			
+			// After the last element the pass starts again at element 0, once i++ below runs.
 			if (i >= GameManager.Instance.sceneryElements.Count - 1)
 			{
 				CalculateElementsViewArea();
-				i = 0;
+				i = -1;
 			}
 			
 			i++;
@@ -118,7 +121,7 @@ public class ChaseCamera : MonoBehaviour
 
 	Vector3 VP, VY;
 	bool DEBUG;
-	float t = 1, wGain = Screen.width / 1.7f, hGain = Screen.height / 1.7f;
+	float t = 1, wGain, hGain;
 
 	//CALLED BY PLAYER MANAGER.
 	public void ManualUpdate ()
@@ -155,8 +158,8 @@ public class ChaseCamera : MonoBehaviour
 		t = 0;
 		rotationStart = yAngle;
 		rotationTarget = newRotation;
-		// Scaled so a larger angle takes proportionally longer. An unchanged angle divides by zero
-		// and gives Infinity, so t jumps past 1 at once.
-		rotationSpeed = 1f / Mathf.Abs(yAngle - newRotation);
+		// Scaled so a larger angle takes proportionally longer. An unchanged angle counts as 0.001
+		// degrees, so t jumps past 1 at once while the car moves and stays put while it stands.
+		rotationSpeed = 1f / Mathf.Max(Mathf.Abs(yAngle - newRotation), 0.001f);
 	}
 }

@@ -17,8 +17,8 @@ public class CombineChildren : MonoBehaviour {
 
 
 	/// <summary>
-	/// Merges child meshes into static pieces of at most 24000 vertices each, parents them under
-	/// "Racetrack", then destroys this object.
+	/// Merges child meshes into static pieces of at most 24000 vertices each (a larger single mesh
+	/// is a piece of its own), parents them under "Racetrack", then destroys this object.
 	/// </summary>
 	private void ExecuteCombine() {
 		// gets all children meshes.
@@ -55,8 +55,8 @@ public class CombineChildren : MonoBehaviour {
 			vertexCount += meshFilters[i].mesh.vertexCount;
 			// When a mesh would pass 24000, the group is closed, the count reset and the same mesh
 			// retried with i--. Example: 15000 then 10000 gives 25000, so [15000] closes and 10000
-			// starts the next group.
-			if (vertexCount <= 24000) {
+			// starts the next group. A mesh above 24000 on its own starts a group by itself.
+			if (vertexCount <= 24000 || meshGroup.Count == 0) {
 				groupsExceeded = false;
 				meshGroup.Add(meshFilters[i]);
 			}

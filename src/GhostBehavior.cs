@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 /// <summary>
 /// Replays a recorded lap by moving along the track spline through a list of normalized spline
@@ -146,8 +147,8 @@ public class GhostBehavior : MonoBehaviour
         // Re-sync some points
         posList = new float[0];
 
-        // Each comma-separated entry must parse as a float. If one does not, float.Parse throws
-        // here and initialized stays false.
+        // Each comma-separated entry must parse as a dot-decimal float. If one does not,
+        // float.Parse throws here and initialized stays false.
         if (!string.IsNullOrEmpty(data))
         {
             // Split data
@@ -156,7 +157,7 @@ public class GhostBehavior : MonoBehaviour
 
             for (int i = 0; i < stringList.Length; i++)
             {
-                posList[i] = float.Parse(stringList[i]);
+                posList[i] = float.Parse(stringList[i], CultureInfo.InvariantCulture);
             }          
         }
 

@@ -54,21 +54,24 @@ public class PlaceElementsLocators : MonoBehaviour {
 							if (loc.name.Contains("loc_banner") || loc.name.Contains("loc_cartello_big")) {
 								if (GameManager.Instance) {
 									go.GetComponent<Renderer>().sharedMaterial = GameManager.Instance.adsMaterial;
-									for (int i = 0; i < go.GetComponent<Renderer>().sharedMaterials.Length; i++) {
-										// Writing into the sharedMaterials array copy does not
-										// change the renderer; only the sharedMaterial assignment
-										// above applies.
-										go.GetComponent<Renderer>().sharedMaterials[i] = GameManager.Instance.adsMaterial;
+									// sharedMaterials gives a copy, so every slot is set in it and
+									// the copy assigned back.
+									Material[] adsMaterials = go.GetComponent<Renderer>().sharedMaterials;
+									for (int i = 0; i < adsMaterials.Length; i++) {
+										adsMaterials[i] = GameManager.Instance.adsMaterial;
 									}
+									go.GetComponent<Renderer>().sharedMaterials = adsMaterials;
 									usesAdsMaterial = true;
 								}
 							}
 
 							if (!usesAdsMaterial) {
 								go.GetComponent<Renderer>().sharedMaterial = material;
-								for (int i = 0; i < go.GetComponent<Renderer>().sharedMaterials.Length; i++) {
-									go.GetComponent<Renderer>().sharedMaterials[i] = material;
+								Material[] materials = go.GetComponent<Renderer>().sharedMaterials;
+								for (int i = 0; i < materials.Length; i++) {
+									materials[i] = material;
 								}
+								go.GetComponent<Renderer>().sharedMaterials = materials;
 							}
 
 							// if any child object has specific materials, also use them
@@ -106,7 +109,7 @@ public class PlaceElementsLocators : MonoBehaviour {
 						go.transform.parent = loc;
 						go.transform.localScale = Vector3.one;
 						go.name = go.name.Replace("(Clone)", string.Empty);
-						if (executeAtRuntime) {
+						if (executeAtRuntime && GameManager.Instance) {
 							GameManager.Instance.sceneryElements.Add(go);
 						}
 					}
@@ -125,9 +128,12 @@ public class PlaceElementsLocators : MonoBehaviour {
 	void Clean() {
 		foreach (Transform loc in transform) {
 			if (loc.name.Contains("loc_")) {
-				// get rid of all the previous spawned objects
-				foreach (Transform child in loc.transform) {
-					DestroyImmediate(child.gameObject);
+				// get rid of all the previous spawned objects; the outer loop repeats because
+				// destroying children while enumerating skips some.
+				while (loc.childCount > 0) {
+					foreach (Transform child in loc.transform) {
+						DestroyImmediate(child.gameObject);
+					}
 				}
 			}
 		}

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using System.Globalization;
 
 /// <summary>
 /// Runs in edit mode so the Commands checkboxes act as inspector buttons; each is reset to false
@@ -128,14 +129,14 @@ public class PlaceElementsText : MonoBehaviour {
 					try {
 						// X is negated when read. A failed parse leaves zero, and the double parse
 						// below may still overwrite it.
-						parsedPos = new Vector3(-float.Parse(values[0]), float.Parse(values[1]), float.Parse(values[2]));
+						parsedPos = new Vector3(-float.Parse(values[0], CultureInfo.InvariantCulture), float.Parse(values[1], CultureInfo.InvariantCulture), float.Parse(values[2], CultureInfo.InvariantCulture));
 					}
 					catch {
 
 					}
 
 					try {
-						parsedPos = new Vector3(-(float)double.Parse(values[0]), (float)double.Parse(values[1]), (float)double.Parse(values[2]));
+						parsedPos = new Vector3(-(float)double.Parse(values[0], CultureInfo.InvariantCulture), (float)double.Parse(values[1], CultureInfo.InvariantCulture), (float)double.Parse(values[2], CultureInfo.InvariantCulture));
 					}
 					catch {
 
@@ -183,7 +184,7 @@ public class PlaceElementsText : MonoBehaviour {
 					}
 
 					// Runtime elements are registered so the demo camera can toggle them.
-					if (executeAtRuntime) {
+					if (executeAtRuntime && GameManager.Instance) {
 						GameManager.Instance.sceneryElements.Add(go);
 					}
 				}

@@ -4,6 +4,7 @@ using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
 using SuperSplines;
 using UnityEngine.UI;
+using System.Globalization;
 
 /// <summary>
 /// Builds the grid for the current game mode, runs the countdown, and applies the results when the
@@ -261,7 +262,7 @@ public class RaceManager : MonoBehaviour
 
                         case 0:
                             // put malus on cpu fairly
-                            float numA = float.Parse(diffToRead.Split(","[0])[2]);
+                            float numA = float.Parse(diffToRead.Split(","[0])[2], CultureInfo.InvariantCulture);
                             // A malus goes on this AI when the player's roll is at or below that
                             // column's threshold. For example, a roll of 0.400 against a column
                             // value of 0.55 gives this AI a malus. Malus and non-malus AIs are
@@ -284,7 +285,7 @@ public class RaceManager : MonoBehaviour
 
                         case 1:
                             // put malus on cpu fairly
-                            float numB = float.Parse(diffToRead.Split(","[0])[1]);
+                            float numB = float.Parse(diffToRead.Split(","[0])[1], CultureInfo.InvariantCulture);
                             if (victoryChance <= numB)
                             {
                                 GameManager.Instance.Log(racer.name + " has low victory chance (" + victoryChance.ToString("F3") + " out of " + numB + ").");
@@ -303,7 +304,7 @@ public class RaceManager : MonoBehaviour
 
                         case 2:
                             // put malus on cpu fairly
-                            float numC = float.Parse(diffToRead.Split(","[0])[0]);
+                            float numC = float.Parse(diffToRead.Split(","[0])[0], CultureInfo.InvariantCulture);
                             if (victoryChance <= numC)
                             {
                                 GameManager.Instance.Log(racer.name + " has low victory chance (" + victoryChance.ToString("F3") + " out of " + numC + ").");

@@ -147,8 +147,12 @@ public class OptionsTests
         Assert.Equal(new Vector3(34.055f, 0, -13.622f), cones.GetChild(0).localPosition);
         Play.Do("set Elements_Cones clean true", "wait 0.1");
         Assert.Equal(0, cones.childCount);
-        Play.Do("set Elements_Cones execute true", "wait 0.1");
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");   // decimal commas: the file's dots still read
+        try { Play.Do("set Elements_Cones execute true", "wait 0.1"); }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
         Assert.Equal(3, cones.childCount);
+        Assert.Equal(new Vector3(34.055f, 0, -13.622f), cones.GetChild(0).localPosition);
 
         Play.Do("set Elements_Locators execute true", "set Ground_Marker execute true", "wait 0.1");
         Transform locator = GameObject.Find("Elements_Locators").transform.GetChild(0);
@@ -157,8 +161,15 @@ public class OptionsTests
         Assert.Equal(0, GameObject.Find("Ground_Marker").transform.position.y, 3);
 
         GameObject pieces = GameObject.Find("Scenery_Combine");
-        Play.Do("call CombineChildren ExecuteCombine", "wait 0.1");
+        var big = new GameObject("Big");   // one mesh above the 24000-vertex limit makes a piece of its own
+        big.transform.SetParent(pieces.transform);
+        big.AddComponent<MeshFilter>().mesh = new Mesh { vertices = new Vector3[24001] };
+        var combine = new System.Threading.Thread(() => Play.Do("call CombineChildren ExecuteCombine", "wait 0.1")) { IsBackground = true };
+        combine.Start();
+        Assert.True(combine.Join(10000));
         Assert.True(pieces == null);
-        Assert.Equal(8, GameObject.Find("Racetrack").transform.FindChild("Scenery_Combine").GetComponent<MeshFilter>().mesh.vertexCount);
+        Transform racetrack = GameObject.Find("Racetrack").transform;
+        Assert.Equal(8, racetrack.FindChild("Scenery_Combine").GetComponent<MeshFilter>().mesh.vertexCount);
+        Assert.Equal(24001, racetrack.GetChild(racetrack.childCount - 1).GetComponent<MeshFilter>().mesh.vertexCount);
     }
 }

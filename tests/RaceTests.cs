@@ -56,5 +56,9 @@ public class RaceTests
         Play.Do("wait 8");
         Assert.False(GameObject.Find("Car_HUMAN").GetComponent<CarBehavior>().canDrive);
         Assert.Equal(0, ObscuredPrefs.GetInt("user_fuel"));
+
+        // A camera zone asking for the angle the view already has, the car standing: the view stays.
+        Play.Do("call ChaseCamera StartRotationTowards 0", "wait 1");
+        Assert.Equal(0f, GameObject.Find("ChaseCamera").transform.localEulerAngles.y);
     }
 }

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using CodeStage.AntiCheat.ObscuredTypes;
+using System.Globalization;
 
 public class GUIScreenRace : MonoBehaviour
 {
@@ -1276,7 +1277,7 @@ public class GUIScreenRace : MonoBehaviour
 			firstName.text = GameManager.Instance.GetUsername((string)first["fb_first_name"],(string)first["fb_last_name"],(string)first["id_login"]);
 		}
 		firstLevel.text = (string)first["level"];
-		firstTime.text = GameManager.Instance.ConvertSecondsToTime(float.Parse((string)first["score"], System.Globalization.CultureInfo.InvariantCulture));
+		firstTime.text = GameManager.Instance.ConvertSecondsToTime(float.Parse((string)first["score"], CultureInfo.InvariantCulture));
 		Hashtable customData = (Hashtable)JSON.JsonDecode(WWW.UnEscapeURL((string)first["score_custom"]));
 		try
 		{
@@ -1324,7 +1325,7 @@ public class GUIScreenRace : MonoBehaviour
 			temp.transform.SetParent(leaderboardParent);
 			temp.transform.localScale = Vector3.one;
 			script.position.text = "#" + (int)(double)entry["position"];
-			script.time.text = GameManager.Instance.ConvertSecondsToTime(float.Parse((string)entry["score"], System.Globalization.CultureInfo.InvariantCulture));
+			script.time.text = GameManager.Instance.ConvertSecondsToTime(float.Parse((string)entry["score"], CultureInfo.InvariantCulture));
 			string t = string.Empty;
 			try
 			{

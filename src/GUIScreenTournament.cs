@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using CodeStage.AntiCheat.ObscuredTypes;
+using System.Globalization;
 
 public class GUIScreenTournament : MonoBehaviour {
 	private string lengthUnity = "km";
@@ -306,7 +307,7 @@ public class GUIScreenTournament : MonoBehaviour {
 						// The prize list values arrive as JSON numbers (double), so they are
 						// unboxed as double before the cast to int.
 						iPrize = i < GameManager.Instance.weeklyPrizesList.Count ? (int)(double)GameManager.Instance.weeklyPrizesList[i] : 0;
-						pScore = float.Parse( (string)item["week_score"], System.Globalization.CultureInfo.InvariantCulture );
+						pScore = float.Parse( (string)item["week_score"], CultureInfo.InvariantCulture );
 						
 						// The prize is added straight to the stored cash and to the lifetime log
 						// counters, then recorded as a local transaction.
@@ -363,7 +364,7 @@ public class GUIScreenTournament : MonoBehaviour {
 					if(pId == playerEmail) {
 						playerDayPosition = i+1;
 						iPrizeDay = i < GameManager.Instance.dailyPrizesList.Count ? (int)(double)GameManager.Instance.dailyPrizesList[i] : 0;
-						pScore = float.Parse( (string)item["day_score"], System.Globalization.CultureInfo.InvariantCulture );
+						pScore = float.Parse( (string)item["day_score"], CultureInfo.InvariantCulture );
 						
 						ObscuredPrefs.SetInt("user_cash", (ObscuredPrefs.GetInt("user_cash") + iPrizeDay) );
 						ObscuredPrefs.SetInt("log_cashAbsolute", (ObscuredPrefs.GetInt("log_cashAbsolute") + iPrizeDay));
@@ -495,7 +496,7 @@ public class GUIScreenTournament : MonoBehaviour {
 		}
 
 		foreach( Hashtable item in day_leaderboard ) {
-			float score = float.Parse( (string)item["day_score"], System.Globalization.CultureInfo.InvariantCulture ) * GameManager.Instance.metersMultiplier;
+			float score = float.Parse( (string)item["day_score"], CultureInfo.InvariantCulture ) * GameManager.Instance.metersMultiplier;
 
 			if(score > topScore) {
 				topScore = score;
@@ -537,7 +538,7 @@ public class GUIScreenTournament : MonoBehaviour {
 				// Track entries and week_score_N keys are matched by child order, with N counting
 				// from 1. This relies on the children being in the same order as
 				// currentTournament.tracks.
-				float score = float.Parse( (string)bestPlayer["week_score_" + iCounter], System.Globalization.CultureInfo.InvariantCulture );
+				float score = float.Parse( (string)bestPlayer["week_score_" + iCounter], CultureInfo.InvariantCulture );
 				
 				float playerWeekTimeForTrack = GameManager.Instance.GetPlayerTimeForTournamentTrackId(item.GetComponent<GUITournamentTrack>()._trackID);
 				

@@ -3,6 +3,7 @@ using System.Collections;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
+using System.Globalization;
 
 /// <summary>
 /// Leaderboard screen: the first three ranks use the podium entries, the remaining ranks use rows
@@ -100,9 +101,9 @@ public class GUIScreenTournamentLadder : MonoBehaviour
             {
                 // The three week scores are summed and shown as one total time, e.g. 61.5 + 60.2 +
                 // 62.3 = 184.0 seconds.
-                float secondsCount = float.Parse((string)entryData["week_score_1"], System.Globalization.CultureInfo.InvariantCulture) + 
-                    float.Parse((string)entryData["week_score_2"], System.Globalization.CultureInfo.InvariantCulture) + 
-                        float.Parse((string)entryData["week_score_3"], System.Globalization.CultureInfo.InvariantCulture);
+                float secondsCount = float.Parse((string)entryData["week_score_1"], CultureInfo.InvariantCulture) + 
+                    float.Parse((string)entryData["week_score_2"], CultureInfo.InvariantCulture) + 
+                        float.Parse((string)entryData["week_score_3"], CultureInfo.InvariantCulture);
                 time = GameManager.Instance.ConvertSecondsToTime(secondsCount);
 
                 // The local player's row uses the player's own username instead of the name built

@@ -8,6 +8,7 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
 using CodeStage.AntiCheat.ObscuredTypes;
+using System.Globalization;
 
 #if !UNITY_IOS && !UNITY_ANDROID && !UNITY_WP8 && !UNITY_WP8_1
 using DG.DeInspektor.Attributes;
@@ -302,7 +303,7 @@ public class GUIScreenUser : MonoBehaviour {
 		float value = 0f;
 
 		for(int i=0; i<singlePerformance.Length; i++){
-			value += float.Parse(singlePerformance[i], System.Globalization.CultureInfo.InvariantCulture);
+			value += float.Parse(singlePerformance[i], CultureInfo.InvariantCulture);
 		}
 
 		value /= singlePerformance.Length;

@@ -10,6 +10,7 @@ using System.Linq;
 using Unity.IO.Compression;
 using Facebook.Unity;
 using CodeStage.AntiCheat.ObscuredTypes;
+using System.Globalization;
 using UnityEngine.CrashLog;
 
 /**********************************
@@ -1100,7 +1101,7 @@ public class GameManager : MonoBehaviour
 			if (entry.Key.ToString() == trackId)
 			{
 				Hashtable track = (Hashtable)entry.Value;
-				return float.Parse((string)track["time"], System.Globalization.CultureInfo.InvariantCulture);
+				return float.Parse((string)track["time"], CultureInfo.InvariantCulture);
 			}
 		}
 		
@@ -1463,7 +1464,7 @@ public class GameManager : MonoBehaviour
 			}
 			else
 			{
-				lastRaces[i] = value.ToString("F1", System.Globalization.CultureInfo.InvariantCulture);
+				lastRaces[i] = value.ToString("F1", CultureInfo.InvariantCulture);
 				newString = newString + lastRaces[i];
 			}
 		}

@@ -1315,7 +1315,7 @@ public class RaceManager : MonoBehaviour
             {
                 Hashtable data = (Hashtable)o.Value;
                 // A tournament track counts as done only with a stored time above 1 s.
-                if (float.Parse((string)data["time"]) > 1f)
+                if (float.Parse((string)data["time"], CultureInfo.InvariantCulture) > 1f)
                 {
                     recordsDoneBefore++;
                 }
@@ -1345,21 +1345,21 @@ public class RaceManager : MonoBehaviour
 
                 if (o.Key.ToString() == GameManager.Instance.selectedTrack.trackID.ToString())
                 {
-                    float lastTimeTour = float.Parse((string)data["time"]);
+                    float lastTimeTour = float.Parse((string)data["time"], CultureInfo.InvariantCulture);
                     // The last time is always updated. The best time and ghost change only when
                     // they improve, or when the stored time is 0, which means no time yet.
-                    data["lastTime"] = time.ToString("F3");
+                    data["lastTime"] = time.ToString("F3", CultureInfo.InvariantCulture);
 
                     if (time < lastTimeTour || lastTimeTour == 0f)
                     {
                         GameManager.Instance.Log("New tournament record on track " + (string)GameManager.Instance.selectedTrack.trackID + " -> " + GameManager.Instance.ConvertSecondsToTime(time) + ".");
-                        data["time"] = time.ToString("F3");
+                        data["time"] = time.ToString("F3", CultureInfo.InvariantCulture);
                         data["ghost"] = ghostData.ToString();
                         timeUpdated = true;
                     }
                 }
 
-                totalTime += float.Parse((string)data["time"]);
+                totalTime += float.Parse((string)data["time"], CultureInfo.InvariantCulture);
             }
             ObscuredPrefs.SetString("tour_weekData", JSON.JsonEncode(standings));
 
@@ -1372,7 +1372,7 @@ public class RaceManager : MonoBehaviour
                 foreach (DictionaryEntry o in standings)
                 {
                     Hashtable data2 = (Hashtable)o.Value;
-                    float recordedTime = float.Parse((string)data2["time"]);
+                    float recordedTime = float.Parse((string)data2["time"], CultureInfo.InvariantCulture);
                     if (recordedTime > 0f)
                     {
                         amount += recordedTime;
@@ -1419,7 +1419,7 @@ public class RaceManager : MonoBehaviour
             foreach (DictionaryEntry o in doneChecker)
             {
                 Hashtable data = (Hashtable)o.Value;
-                if (float.Parse((string)data["time"]) > 1f)
+                if (float.Parse((string)data["time"], CultureInfo.InvariantCulture) > 1f)
                 {
                     totalDone++;
                 }

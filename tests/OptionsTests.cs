@@ -149,10 +149,7 @@ public class OptionsTests
         Assert.Equal(new Vector3(34.055f, 0, -13.622f), cones.GetChild(0).localPosition);
         Play.Do("set Elements_Cones clean true", "wait 0.1");
         Assert.Equal(0, cones.childCount);
-        var culture = System.Globalization.CultureInfo.CurrentCulture;
-        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");   // decimal commas: the file's dots still read
-        try { Play.Do("set Elements_Cones execute true", "wait 0.1"); }
-        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        Play.CommaDecimals(() => Play.Do("set Elements_Cones execute true", "wait 0.1"));   // decimal commas: the file's dots still read
         Assert.Equal(3, cones.childCount);
         Assert.Equal(new Vector3(34.055f, 0, -13.622f), cones.GetChild(0).localPosition);
 

@@ -63,9 +63,7 @@ public class RaceJobsTests
     public void GhostChoiceCyclesAndTheNextRaceRunsTheWorldBestFromTheLeaderboard()
     {
         // On a device with decimal commas the ghost is still recorded, sent and read back in dot decimals.
-        var culture = System.Globalization.CultureInfo.CurrentCulture;
-        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-        try
+        Play.CommaDecimals(() =>
         {
             Play.Launch();
             ToTrack101();
@@ -73,26 +71,22 @@ public class RaceJobsTests
             Play.Launch();
             GameManager.Instance.previousProbability = 0.99f;   // the roll, above every column of the difficulty line
             ToTrack101();
-            GUIScreenRace race = Gui.singleRaceView;
-            Assert.True(race.firstData.activeSelf);
+        });
+        GUIScreenRace race = Gui.singleRaceView;
+        Assert.True(race.firstData.activeSelf);
 
-            var seen = new System.Collections.Generic.List<string>();
-            for (int i = 0; i < 5; i++)
-            {
-                Play.Do("call GUIScreenRace SwitchGhost");
-                seen.Add(ObscuredPrefs.GetString("settings_ghostSelection"));
-            }
-            Assert.Equal(new[] { "WorldBest", "Next", "Off", "LocalBest", "WorldBest" }, seen);
-            Play.Do("call GUIScreenRace SelectBeginRace", "wait 2");
-            Assert.DoesNotContain(GameObject.Find("StartGrid").GetComponent<RaceManager>().carScripts, c => c.hasMalus);
-            var ghost = GameObject.Find("Ghost").GetComponent<GhostBehavior>();
-            Assert.True(ghost.posList.Length > 100 && ghost.mainColor == Color.red);   // WorldBest
-            Assert.InRange(ghost.posList.Max(), 2f, 4f);   // three laps of spline progress
-        }
-        finally
+        var seen = new System.Collections.Generic.List<string>();
+        for (int i = 0; i < 5; i++)
         {
-            System.Globalization.CultureInfo.CurrentCulture = culture;
+            Play.Do("call GUIScreenRace SwitchGhost");
+            seen.Add(ObscuredPrefs.GetString("settings_ghostSelection"));
         }
+        Assert.Equal(new[] { "WorldBest", "Next", "Off", "LocalBest", "WorldBest" }, seen);
+        Play.CommaDecimals(() => Play.Do("call GUIScreenRace SelectBeginRace", "wait 2"));
+        Assert.DoesNotContain(GameObject.Find("StartGrid").GetComponent<RaceManager>().carScripts, c => c.hasMalus);
+        var ghost = GameObject.Find("Ghost").GetComponent<GhostBehavior>();
+        Assert.True(ghost.posList.Length > 100 && ghost.mainColor == Color.red);   // WorldBest
+        Assert.InRange(ghost.posList.Max(), 2f, 4f);   // three laps of spline progress
     }
 
     [Fact]

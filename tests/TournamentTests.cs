@@ -15,11 +15,12 @@ public class TournamentTests
     {
         Play.Launch();
         Play.Do("call GUIScrollerMainMenu SelectTournament", "wait 2", "call GUIInfo Close", "wait 1");
-        Race("call TourTrack_0 PressThis");
+        Play.CommaDecimals(() => Race("call TourTrack_0 PressThis"));   // kept in dot decimals, as the server reads them
         Play.Do("call GUIScreenRace SelectMenu", "wait 3");
 
         var week = (Hashtable)((Hashtable)JSON.JsonDecode(ObscuredPrefs.GetString("tour_weekData")))[Gui.tournamentView.currentTournament.tracks[0]];
-        float time = float.Parse((string)week["time"]);
+        Assert.DoesNotContain(",", (string)week["time"]);
+        float time = float.Parse((string)week["time"], System.Globalization.CultureInfo.InvariantCulture);
         Assert.True(time > 0 && (string)week["ghost"] != "" && (string)week["lastTime"] == (string)week["time"]);
         Assert.True(ObscuredPrefs.GetFloat("tour_dayScore") > 0 && ObscuredPrefs.GetInt("user_exp") > 0);
         Assert.Equal(GameManager.Instance.ConvertSecondsToTime(time), Play.Get<GUITournamentTrack>().playerTimeText.text);

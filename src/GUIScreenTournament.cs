@@ -287,8 +287,8 @@ public class GUIScreenTournament : MonoBehaviour {
 				float pScore = 0;
 				ArrayList week_result = (ArrayList)previousTournamentResults["week_result"];
 				// Only the top 20 places are scanned, and weeklyPrizesList is indexed by the same
-				// position; a place past its end wins nothing. If an entry is missing, the catch leaves pId as "-1", so that index
-				// cannot match a player id.
+				// position; a place past its end wins nothing. If an entry is missing, the catch
+				// leaves pId as "-1", so that index cannot match a player id.
 				for( int i = 0; i < 20; i++ ) {
 					
 					Hashtable item = new Hashtable();

@@ -44,6 +44,6 @@ public class GUITournamentEntry : MonoBehaviour
 	}
 	
 	public void ReceiveAvatar(Texture2D avatar){
-		profilePic.texture = (Texture)avatar;
+		profilePic.texture = avatar;
 	}
 }

@@ -1326,17 +1326,17 @@ public class GUIScreenRace : MonoBehaviour
 			temp.transform.localScale = Vector3.one;
 			script.position.text = "#" + (int)(double)entry["position"];
 			script.time.text = GameManager.Instance.ConvertSecondsToTime(float.Parse((string)entry["score"], CultureInfo.InvariantCulture));
-			string t = string.Empty;
+			string fbId = string.Empty;
 			try
 			{
-				t = (string)entry["id_fb"];
+				fbId = (string)entry["id_fb"];
 			}
 			catch {}
-			if (!string.IsNullOrEmpty(t))
+			if (!string.IsNullOrEmpty(fbId))
 			{
-				BackendManager.Instance.usedFbIDs.Add(t);
+				BackendManager.Instance.usedFbIDs.Add(fbId);
 			}
-			// This compares the raw id_fb field, while t above covers the case where that field
+			// This compares the raw id_fb field, while fbId above covers the case where that field
 			// cannot be read as a string.
 			if ((string)entry["id_fb"] == ObscuredPrefs.GetString("user_fbId"))
 			{
@@ -1344,7 +1344,7 @@ public class GUIScreenRace : MonoBehaviour
 			}
 			else
 			{
-				AvatarManager.Instance.GetAvatarByID(t, script);
+				AvatarManager.Instance.GetAvatarByID(fbId, script);
 			}
 			Hashtable customEntryData = (Hashtable)JSON.JsonDecode(WWW.UnEscapeURL((string)entry["score_custom"]));
 			try

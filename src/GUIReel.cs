@@ -90,19 +90,19 @@ public class GUIReel : MonoBehaviour {
 		
 		myTransform.anchoredPosition = new Vector2(0, absoluteVerticalPos + verticalShift);
 		
-		float asd = myTransform.rect.height / totalEntries;
+		float entryHeight = myTransform.rect.height / totalEntries;
 		
 		// Wraps by warpNumber entry heights, shifting the display and the stored position
 		// together. Example: height 1000 with 10 entries wraps every 500.
 		if (absoluteVerticalPos < 0)
 		{
-			myTransform.anchoredPosition += new Vector2(0, asd * warpNumber);
-			absoluteVerticalPos += asd  * warpNumber;
+			myTransform.anchoredPosition += new Vector2(0, entryHeight * warpNumber);
+			absoluteVerticalPos += entryHeight  * warpNumber;
 		}
-		else if (absoluteVerticalPos > asd  * warpNumber)
+		else if (absoluteVerticalPos > entryHeight  * warpNumber)
 		{
-			myTransform.anchoredPosition -= new Vector2(0, asd * warpNumber);
-			absoluteVerticalPos -= asd  * warpNumber;
+			myTransform.anchoredPosition -= new Vector2(0, entryHeight * warpNumber);
+			absoluteVerticalPos -= entryHeight  * warpNumber;
 		}
 	}
 }

@@ -33,10 +33,10 @@ public class GUIShopEntry : MonoBehaviour
 
 	void Awake()
 	{
-		Transform b = transform.parent;
+		Transform parentTransform = transform.parent;
 		
 		// Includes this entry too; CloseEntries skips it.
-		foreach (Transform trans in b)
+		foreach (Transform trans in parentTransform)
 		{
 			if (trans.GetComponent<GUIShopEntry>())
 			{
@@ -108,11 +108,11 @@ public class GUIShopEntry : MonoBehaviour
 	
 	void CloseEntries()
 	{
-		foreach(GUIShopEntry T in otherEntries)
+		foreach(GUIShopEntry entry in otherEntries)
 		{
-			if (T != this)
+			if (entry != this)
 			{
-				T.SetNormalState();
+				entry.SetNormalState();
 			}
 		}
 	}

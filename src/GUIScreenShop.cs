@@ -200,8 +200,7 @@ public class GUIScreenShop : MonoBehaviour
 		
 		for(int i = 0; i < textsBuy.Length; i++)
 		{
-			Text tempText = textsBuy[i];
-			tempText.text = LanguageManager.Instance.GetLocalizedString("buy").ToUpper();
+			textsBuy[i].text = LanguageManager.Instance.GetLocalizedString("buy").ToUpper();
 		}
 	}
 	
@@ -335,8 +334,8 @@ public class GUIScreenShop : MonoBehaviour
 		                          leverReflection.transform.position.x - slotMachine.transform.position.x) * Mathf.Rad2Deg;
 		// Rotates the reflection to face the machine; the +90 offsets the sprite orientation and
 		// Repeat keeps it in 0..360.
-		float _dist = Mathf.Repeat(angle + 90, 360);
-		leverReflection.transform.localEulerAngles = new Vector3(0, 0, _dist);
+		float reflectionAngle = Mathf.Repeat(angle + 90, 360);
+		leverReflection.transform.localEulerAngles = new Vector3(0, 0, reflectionAngle);
 		// move lever pole
 		if (leverBall.transform.localPosition.y >= 0)
 		{

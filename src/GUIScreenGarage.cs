@@ -161,8 +161,7 @@ public class GUIScreenGarage : MonoBehaviour
 
         for (int i = 0; i < textsFull.Length; i++)
         {
-            Text t = textsFull[i];
-            t.text = LanguageManager.Instance.GetLocalizedString("full").ToUpper();
+            textsFull[i].text = LanguageManager.Instance.GetLocalizedString("full").ToUpper();
         }
     }
 
@@ -487,11 +486,11 @@ public class GUIScreenGarage : MonoBehaviour
         // the car's multiplier, floored at 16 and rounded. With a base price of 400, a part at
         // 0.75 and a multiplier of 1.5, the cost is 400 * 0.25 * 1.5 = 150. A part at 1.0 would
         // work out to 0, so it is raised to 16. The "Full" group hides that 16 in the interface.
-        gripCost = (int) Mathf.RoundToInt (Mathf.Clamp((int) GameManager.Instance.car_price_grip * (1 - gripPercent) * multiplier, 16f, Mathf.Infinity));
-        suspCost = (int) Mathf.RoundToInt (Mathf.Clamp((int) GameManager.Instance.car_price_susp * (1 - suspPercent) * multiplier, 16f, Mathf.Infinity));
-        brakeCost = (int) Mathf.RoundToInt (Mathf.Clamp((int) GameManager.Instance.car_price_brake * (1 - brakePercent) * multiplier, 16f, Mathf.Infinity));
-        accelCost = (int) Mathf.RoundToInt (Mathf.Clamp((int) GameManager.Instance.car_price_accel * (1 - accelPercent) * multiplier, 16f, Mathf.Infinity));
-        speedCost = (int) Mathf.RoundToInt (Mathf.Clamp((int) GameManager.Instance.car_price_speed * (1 - speedPercent) * multiplier, 16f, Mathf.Infinity));
+        gripCost = Mathf.RoundToInt (Mathf.Clamp((int) GameManager.Instance.car_price_grip * (1 - gripPercent) * multiplier, 16f, Mathf.Infinity));
+        suspCost = Mathf.RoundToInt (Mathf.Clamp((int) GameManager.Instance.car_price_susp * (1 - suspPercent) * multiplier, 16f, Mathf.Infinity));
+        brakeCost = Mathf.RoundToInt (Mathf.Clamp((int) GameManager.Instance.car_price_brake * (1 - brakePercent) * multiplier, 16f, Mathf.Infinity));
+        accelCost = Mathf.RoundToInt (Mathf.Clamp((int) GameManager.Instance.car_price_accel * (1 - accelPercent) * multiplier, 16f, Mathf.Infinity));
+        speedCost = Mathf.RoundToInt (Mathf.Clamp((int) GameManager.Instance.car_price_speed * (1 - speedPercent) * multiplier, 16f, Mathf.Infinity));
 
         // This is the sum of the five clamped costs, so while the costs are current it is never
         // below 80.
@@ -607,7 +606,7 @@ public class GUIScreenGarage : MonoBehaviour
         }
 
         // Disables the add button if the part is maxed out or there's no energy left
-        if(value >= (int) (double) 15 || ObscuredPrefs.GetInt("user_energy") <= 0) 
+        if(value >= 15 || ObscuredPrefs.GetInt("user_energy") <= 0) 
         {
             addButton.GetComponent<Image>().color = new Color(1f, 1f, 1f, 0.15f);
             addButton.transform.GetChild(0).GetComponent<Button>().interactable = false;

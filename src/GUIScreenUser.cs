@@ -173,8 +173,8 @@ public class GUIScreenUser : MonoBehaviour {
 	}
 
 	void ForceCrash() {
-		ArrayList returnVal = null;
-        returnVal.Add("none");
+		ArrayList nullList = null;
+        nullList.Add("none");
 	}
 
 	public void UpdateUserData(){
@@ -216,14 +216,14 @@ public class GUIScreenUser : MonoBehaviour {
 		wonRacesChallenge.text = ObscuredPrefs.GetInt("user_wonChallenges").ToString("N0");
 		wonRacesTournament.text = ObscuredPrefs.GetInt("user_wonTournaments").ToString("N0");
 
-		int c = 0;
+		int ownedCount = 0;
 		foreach(Transform car in carScroller.transform){
 			if(car.GetComponent<ENTRYUserCar>().playerCar){
-				c++;
+				ownedCount++;
 			}
 		}
 
-		ownedCars.text = c.ToString("N0");
+		ownedCars.text = ownedCount.ToString("N0");
 	}
 
 	void UpdateCarEntries(){

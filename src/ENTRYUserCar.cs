@@ -105,12 +105,12 @@ public class ENTRYUserCar : MonoBehaviour {
 	}
 
     // Car<Entry> that will set Hierarchy
-    public void SetupCarEntry(Car carEntry, int i, bool isPlayerCar, bool isHiddenCar)
+    public void SetupCarEntry(Car carEntry, int entryIndex, bool isPlayerCar, bool isHiddenCar)
 	{		
 		// Sync on GameManager
 		hiddenCar = isHiddenCar;
 		playerCar = isPlayerCar;
-		index = i;
+		index = entryIndex;
 		
 		carTitle.text = carEntry.title;
 		unlockLevel = carEntry.unlockLevel;
@@ -210,19 +210,19 @@ public class ENTRYUserCar : MonoBehaviour {
             return;
 
         Hashtable userCarData = GameManager.Instance.GetUserCarByID(selectedCarID);
-        float calc = 0f;
+        float statusTotal = 0f;
 
         // Hashtable values are boxed doubles. They must be unboxed as double before the cast to
         // int, or the cast throws.
-        calc += GameManager.Instance.ConvertUsageValue((int)(double)userCarData["usage_speed"], GameManager.Instance.resistance_speed);
-        calc += GameManager.Instance.ConvertUsageValue((int)(double)userCarData["usage_accel"], GameManager.Instance.resistance_accel);
-        calc += GameManager.Instance.ConvertUsageValue((int)(double)userCarData["usage_grip"], GameManager.Instance.resistance_grip);
-        calc += GameManager.Instance.ConvertUsageValue((int)(double)userCarData["usage_brake"], GameManager.Instance.resistance_brake);
-        calc += GameManager.Instance.ConvertUsageValue((int)(double)userCarData["usage_susp"], GameManager.Instance.resistance_susp);
+        statusTotal += GameManager.Instance.ConvertUsageValue((int)(double)userCarData["usage_speed"], GameManager.Instance.resistance_speed);
+        statusTotal += GameManager.Instance.ConvertUsageValue((int)(double)userCarData["usage_accel"], GameManager.Instance.resistance_accel);
+        statusTotal += GameManager.Instance.ConvertUsageValue((int)(double)userCarData["usage_grip"], GameManager.Instance.resistance_grip);
+        statusTotal += GameManager.Instance.ConvertUsageValue((int)(double)userCarData["usage_brake"], GameManager.Instance.resistance_brake);
+        statusTotal += GameManager.Instance.ConvertUsageValue((int)(double)userCarData["usage_susp"], GameManager.Instance.resistance_susp);
 
         // Average of the five values as a floored percent. For example, a total of 4.2 gives 4.2 /
         // 5 * 100 = 84%.
-        repairText.text = Mathf.FloorToInt(calc / 5f * 100) + "%";
+        repairText.text = Mathf.FloorToInt(statusTotal / 5f * 100) + "%";
 
         // Calc energy 0 - 75
         int energyProgress = (int)(double)userCarData["setup_grip"] + (int)(double)userCarData["setup_susp"] + (int)(double)userCarData["setup_brake"] + (int)(double)userCarData["setup_accel"] + (int)(double)userCarData["setup_speed"];

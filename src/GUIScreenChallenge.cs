@@ -112,7 +112,7 @@ public class GUIScreenChallenge : MonoBehaviour {
 	}
 
 	public ENTRYChallenge AddNewChallenge() {
-		GameObject newEntry = (GameObject)Instantiate(challengeEntry);
+		GameObject newEntry = Instantiate(challengeEntry);
 		newEntry.transform.SetParent(challengeList.transform);
 		ENTRYChallenge challenge = newEntry.GetComponent<ENTRYChallenge>();
 		challenge.FadeIn();
@@ -134,15 +134,15 @@ public class GUIScreenChallenge : MonoBehaviour {
 
 
 	public void SortList() {
-		List<ENTRYChallenge> temp = new List<ENTRYChallenge>();
+		List<ENTRYChallenge> entries = new List<ENTRYChallenge>();
 		// Every child of challengeList must carry ENTRYChallenge, or the sort throws on null.
-		foreach(Transform t in challengeList.transform) temp.Add(t.GetComponent<ENTRYChallenge>());
+		foreach(Transform t in challengeList.transform) entries.Add(t.GetComponent<ENTRYChallenge>());
 		// Ascending sort, then reversed. Each entry is moved to the front in turn, so the lowest
 		// priority goes first and the highest priority ends on top.
-		temp.Sort((a,b) => {return a.priority.CompareTo(b.priority);});
-		temp.Reverse();
-		foreach(ENTRYChallenge c in temp) {
-			c.transform.SetAsFirstSibling();
+		entries.Sort((a,b) => {return a.priority.CompareTo(b.priority);});
+		entries.Reverse();
+		foreach(ENTRYChallenge entry in entries) {
+			entry.transform.SetAsFirstSibling();
 		}
 	}
 	

@@ -104,7 +104,7 @@ public class GUIScreenChallengeDetail : MonoBehaviour
 		// only swaps their textures.
 		for (int i = 0; i<50; i++)
 		{
-			GameObject avatarObject = Instantiate(fakeAvatar) as GameObject;
+			GameObject avatarObject = Instantiate(fakeAvatar);
 			avatarObject.transform.SetParent(avatarRoller.transform);
 			avatarObject.transform.localScale = Vector3.one;
 			fakeAvatars.Add(avatarObject.GetComponent<RawImage>());
@@ -450,21 +450,21 @@ public class GUIScreenChallengeDetail : MonoBehaviour
 				}
 				
 				// Track info
-				ITEMTrack t = null;
+				ITEMTrack foundTrack = null;
 				string trackID = (string)thisRound.track;
 				
 				// Set up scene
-				foreach (ITEMTrack i in GameManager.Instance.availableTracks)
+				foreach (ITEMTrack track in GameManager.Instance.availableTracks)
 				{
-					if (i.trackID == (ObscuredString)trackID)
+					if (track.trackID == (ObscuredString)trackID)
 					{
-						t = i;
+						foundTrack = track;
 						break;
 					}
 				}
 				
 				// Fill track info
-				GameManager.Instance.selectedTrack = t;
+				GameManager.Instance.selectedTrack = foundTrack;
 				bubbleBG.color = GameManager.Instance.selectedTrack.backgroundColor;
 				bubbleFG.color = GameManager.Instance.selectedTrack.foregroundColor;
 				bubbleFG.sprite = GameManager.Instance.selectedTrack.foreground.sprite;
@@ -611,7 +611,7 @@ public class GUIScreenChallengeDetail : MonoBehaviour
 			
 			if (i < challenge.currentRound-1 || (isChallengeFinished && i < challenge.totalRounds))
 			{
-				ChallengeRound thisRound = (ChallengeRound)challenge.rounds[i];
+				ChallengeRound round = (ChallengeRound)challenge.rounds[i];
 				
 				// Show done dots
 				dotsGroup.transform.GetChild(i).GetComponent<Image>().sprite = dotOff;
@@ -623,7 +623,7 @@ public class GUIScreenChallengeDetail : MonoBehaviour
 				{
 					// A tie or a missing time (0 beats any positive time) gives the loss checkmark
 					// unless the own time is strictly lower.
-					if (thisRound.timePlayer1 < thisRound.timePlayer2)
+					if (round.timePlayer1 < round.timePlayer2)
 					{
 						// Own checkmark (green)
 						dotsGroup.transform.GetChild(i).GetChild(0).GetComponent<Image>().sprite = checkmarkWon;
@@ -631,7 +631,7 @@ public class GUIScreenChallengeDetail : MonoBehaviour
 				}
 				else
 				{
-					if (thisRound.timePlayer2 < thisRound.timePlayer1)
+					if (round.timePlayer2 < round.timePlayer1)
 					{
 						// Own checkmark (green)
 						dotsGroup.transform.GetChild(i).GetChild(0).GetComponent<Image>().sprite = checkmarkWon;
@@ -685,13 +685,13 @@ public class GUIScreenChallengeDetail : MonoBehaviour
 		// The fraction of the window still left, from the last update to expiry. Example: updated
 		// 3600 s before expiry with 900 s left gives 900/3600 = 0.25. Clamp01 keeps the bar within
 		// 0..1 once the deadline has passed.
-		float t = Mathf.Clamp01((1f)/(totalTime)*(timeLeft));
-		P1_timeBarFill.fillAmount = t;
-		P2_timeBarFill.fillAmount = t;
+		float remainingFraction = Mathf.Clamp01((1f)/(totalTime)*(timeLeft));
+		P1_timeBarFill.fillAmount = remainingFraction;
+		P2_timeBarFill.fillAmount = remainingFraction;
 
 		// Once the time is up, the screen leaves by itself through GoBack, which also stops this
 		// repeating call through FadeOut.
-		if (t <= 0f)
+		if (remainingFraction <= 0f)
 		{
 			GoBack();
 		}
@@ -713,7 +713,7 @@ public class GUIScreenChallengeDetail : MonoBehaviour
 		
 		// Pick 50 random avatars
 		int i = 0;
-		foreach(RawImage f in fakeAvatars)
+		foreach(RawImage avatarImage in fakeAvatars)
 		{
 			// 20% chance of loading generic avatar
 			if (Random.Range(0,5) != 0)
@@ -721,11 +721,11 @@ public class GUIScreenChallengeDetail : MonoBehaviour
 				// The index walks forward from a random offset and wraps with Mathf.Repeat over
 				// Length. Example: with 20 textures and offset 37, avatar 0 gets index 37 mod 20
 				// = 17.
-				f.texture = AvatarManager.Instance.fakeRollerAvatars[(int)Mathf.Repeat(startingRandomIndex+i,(float)AvatarManager.Instance.fakeRollerAvatars.Length)];
+				avatarImage.texture = AvatarManager.Instance.fakeRollerAvatars[(int)Mathf.Repeat(startingRandomIndex+i,AvatarManager.Instance.fakeRollerAvatars.Length)];
 			}
 			else
 			{
-				f.texture = AvatarManager.Instance.genericRollerAvatar;
+				avatarImage.texture = AvatarManager.Instance.genericRollerAvatar;
 			}
 			i++;
 		}

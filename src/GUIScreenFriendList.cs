@@ -149,14 +149,14 @@ public class GUIScreenFriendList : MonoBehaviour
     {
         // Destroy only takes effect at the end of the frame, so the old rows still count in
         // childCount until then.
-        foreach (Transform obj in connectedFriendsList.transform)
+        foreach (Transform row in connectedFriendsList.transform)
         {
-            Destroy(obj.gameObject);
+            Destroy(row.gameObject);
         }
 
-        foreach (Transform obj in facebookFriendsList.transform)
+        foreach (Transform row in facebookFriendsList.transform)
         {
-            Destroy(obj.gameObject);
+            Destroy(row.gameObject);
         }
     }
 
@@ -178,31 +178,31 @@ public class GUIScreenFriendList : MonoBehaviour
 
         foreach (Hashtable friend in allFriends)
         {
-            GameObject obj = Instantiate(connectedFriend);
+            GameObject row = Instantiate(connectedFriend);
 
             // Rows are parented through the global friend list view rather than the local field,
             // so both must point at the same transform.
-            obj.transform.SetParent(GameManager.Instance.guiElements.friendListView.connectedFriendsList);
-            obj.transform.localScale = Vector3.one;
+            row.transform.SetParent(GameManager.Instance.guiElements.friendListView.connectedFriendsList);
+            row.transform.localScale = Vector3.one;
 
-            ENTRYConnectedFriend tempFriend = obj.GetComponent<ENTRYConnectedFriend>();
-            tempFriend.username = (string)friend["username"];
-            tempFriend.location = (string)friend["location"];
-            tempFriend.userID = (string)friend["userID"];
-            tempFriend.fbID = (string)friend["fbID"];
-            tempFriend.level = (string)friend["level"];
+            ENTRYConnectedFriend friendRow = row.GetComponent<ENTRYConnectedFriend>();
+            friendRow.username = (string)friend["username"];
+            friendRow.location = (string)friend["location"];
+            friendRow.userID = (string)friend["userID"];
+            friendRow.fbID = (string)friend["fbID"];
+            friendRow.level = (string)friend["level"];
 
             // Any type other than "linked", including a missing one, is shown as a playing friend.
             if ((string)friend["type"] == "linked")
             {
-                tempFriend.type = ENTRYConnectedFriend.Type.linked;
+                friendRow.type = ENTRYConnectedFriend.Type.linked;
             }
             else
             {
-                tempFriend.type = ENTRYConnectedFriend.Type.playing;
+                friendRow.type = ENTRYConnectedFriend.Type.playing;
             }
 
-            tempFriend.Refresh();
+            friendRow.Refresh();
         }
     }
 
@@ -224,10 +224,10 @@ public class GUIScreenFriendList : MonoBehaviour
         // Rebuilt from scratch on each call, so ids always mirrors the rows that are currently
         // ticked.
         ids = new ArrayList();
-        foreach (Transform obj in facebookFriendsList)
+        foreach (Transform row in facebookFriendsList)
         {
-            ENTRYFacebookFriend tempFriend = obj.GetComponent<ENTRYFacebookFriend>();
-            if (tempFriend.selected) ids.Add(tempFriend.fbID);
+            ENTRYFacebookFriend friendRow = row.GetComponent<ENTRYFacebookFriend>();
+            if (friendRow.selected) ids.Add(friendRow.fbID);
         }
 
         // The send button only shows while at least one friend is selected.

@@ -45,7 +45,7 @@ public class GUIBarBottom : MonoBehaviour {
         // Garage repair data is refreshed after 0.02 s, so the bar below shows the previous value
         // until the next Refresh.
         GameManager.Instance.guiElements.garageView.Invoke("UpdateRepairData", 0.02f);
-        garageBar.fillAmount = (float)GameManager.Instance.guiElements.garageView.totalStatusPercent;
+        garageBar.fillAmount = GameManager.Instance.guiElements.garageView.totalStatusPercent;
 
         // The selected car is stored as an int and compared as text with each car's ID; if none
         // matches, the old title stays.

@@ -260,7 +260,7 @@ public class GUIScreenPause : MonoBehaviour {
     AkSoundEngine.PostEvent("restart", GameManager.Instance.gameObject);
 
     // Load level async
-    yield return this.StartCoroutine(GameManager.Instance.DoLoadLevel((string)GameManager.Instance.selectedTrack.trackID, false, true, true));
+    yield return this.StartCoroutine(GameManager.Instance.DoLoadLevel(GameManager.Instance.selectedTrack.trackID, false, true, true));
     // Restart loads the selected track again rather than a random one, and the race view reopens
     // at its Begin state.
     GameManager.Instance.CloseLoadingScreen(true);
@@ -271,7 +271,7 @@ public class GUIScreenPause : MonoBehaviour {
     singleRace.FadeIn();
 
     // Update last track variable
-    GameManager.Instance.lastTrackNumberPlayed = (int)GameManager.Instance.selectedTrack.trackNumber;
+    GameManager.Instance.lastTrackNumberPlayed = GameManager.Instance.selectedTrack.trackNumber;
 
     // Start environment sound
     AkSoundEngine.PostEvent("environment_on", GameManager.Instance.gameObject);

@@ -325,11 +325,11 @@ public class GUIScrollerMainMenu : MonoBehaviour
             {
                 // While the login bubble occupies the first slot, the stored index is shifted down
                 // by one so it matches the target used by FadeIn.
-                GameManager.Instance.guiElements.lastScrollerPosition = (ObscuredInt)(snap.currentIndex - 1);
+                GameManager.Instance.guiElements.lastScrollerPosition = snap.currentIndex - 1;
             }
             else
             {
-                GameManager.Instance.guiElements.lastScrollerPosition = (ObscuredInt)(snap.currentIndex);
+                GameManager.Instance.guiElements.lastScrollerPosition = snap.currentIndex;
             }
         }
 

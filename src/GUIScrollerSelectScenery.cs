@@ -160,11 +160,11 @@ public class GUIScrollerSelectScenery : MonoBehaviour
             {
                 // Shifted by one while the unlock bubble occupies the first slot, matching the
                 // offset added in DoSetScrollerPosition.
-                GameManager.Instance.guiElements.lastScrollerPosition = (ObscuredInt)(snap.currentIndex - 1);
+                GameManager.Instance.guiElements.lastScrollerPosition = snap.currentIndex - 1;
             }
             else
             {
-                GameManager.Instance.guiElements.lastScrollerPosition = (ObscuredInt)(snap.currentIndex);
+                GameManager.Instance.guiElements.lastScrollerPosition = snap.currentIndex;
             }
         }
     }

@@ -201,7 +201,7 @@ public class GUIScrollerSelectTrack : MonoBehaviour
         singleRace.FadeIn();
 
         // Keep last played track between calls
-        GameManager.Instance.lastTrackNumberPlayed = (int)GameManager.Instance.selectedTrack.trackNumber;
+        GameManager.Instance.lastTrackNumberPlayed = GameManager.Instance.selectedTrack.trackNumber;
     }
 
     #region animation management

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using CodeStage.AntiCheat.ObscuredTypes;
@@ -22,8 +21,6 @@ public class ITEMScenery : MonoBehaviour {
 	public Color backgroundColor;
 	[HideInInspector]
 	public Color foregroundColor;
-
-	private static Dictionary<string, int> ga;
 
 	[Header("Scenery data")]
 	public ObscuredString sceneryID = "100";

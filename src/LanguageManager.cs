@@ -43,7 +43,7 @@ public class LanguageManager : MonoBehaviour
 
     public void SetLanguage()
     {
-        currentLocale = (string)ObscuredPrefs.GetString("settings_language");
+        currentLocale = ObscuredPrefs.GetString("settings_language");
 
         GameObject[] allObjects = (GameObject[])FindObjectsOfType(typeof(GameObject));
         foreach (GameObject go in allObjects)
@@ -66,7 +66,7 @@ public class LanguageManager : MonoBehaviour
     public string GetLocalizedString(string id)
     {
         Hashtable translations = new Hashtable();
-        locale = (string)ObscuredPrefs.GetString("settings_language");
+        locale = ObscuredPrefs.GetString("settings_language");
         try
         {
             translations = (Hashtable) langs[id.ToLower()];

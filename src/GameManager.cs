@@ -1014,12 +1014,12 @@ public class GameManager : MonoBehaviour
 	/// </summary>
 	public int GetPlayerLevel()
 	{
-		ObscuredFloat experience = (ObscuredFloat)ObscuredPrefs.GetInt("user_exp");
+		ObscuredFloat experience = ObscuredPrefs.GetInt("user_exp");
 		float progressiveNeededExperience = 0;
 		for (int i = 0; i < expNeededPerLevel.Count; i++)
 		{
 			progressiveNeededExperience += (int)expNeededPerLevel[i];
-			if ((float)experience < progressiveNeededExperience)
+			if (experience < progressiveNeededExperience)
 			{
 				return Mathf.Clamp(i + 1, 1, 101);
 			}
@@ -1047,7 +1047,7 @@ public class GameManager : MonoBehaviour
 	/// </summary>
 	public int GetCurrentLevelExperience()
 	{
-		ObscuredInt mainExperience = (ObscuredInt)ObscuredPrefs.GetInt("user_exp");
+		ObscuredInt mainExperience = ObscuredPrefs.GetInt("user_exp");
 		
 		//edge case - if lvl1, return exp as is
 		if (GetPlayerLevel() == 1) return mainExperience;
@@ -1058,9 +1058,9 @@ public class GameManager : MonoBehaviour
 		for (int i = 0; i < expNeededPerLevel.Count; i++)
 		{
 			progressiveNeededExperience += (int)expNeededPerLevel[i];
-			if ((int)mainExperience < progressiveNeededExperience && i > 0)
+			if (mainExperience < progressiveNeededExperience && i > 0)
 			{
-				return Mathf.RoundToInt( (int)mainExperience - subTraction ); //return normalized exp by subtracting prev exp
+				return Mathf.RoundToInt( mainExperience - subTraction ); //return normalized exp by subtracting prev exp
 			}
 			subTraction = progressiveNeededExperience;
 		}
@@ -1133,7 +1133,7 @@ public class GameManager : MonoBehaviour
 	private IEnumerator LoadFirstDemoTrack (string sceneName)
 	{
 		// If no track ID matches, selectedTrack keeps its previous value.
-		foreach (ITEMTrack track in (ArrayList)availableTracks)
+		foreach (ITEMTrack track in availableTracks)
 		{			
 			if(track.trackID == sceneName)
 			{

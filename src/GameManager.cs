@@ -252,8 +252,8 @@ public class GameManager : MonoBehaviour
 		pauseManager = Instance.GetComponent<PauseManager>();
 		
 		//Wwise init
-		uint _ID;
-		AkSoundEngine.LoadBank("symefen_race_01.bnk", AkSoundEngine.AK_DEFAULT_POOL_ID, out _ID);
+		uint bankID;
+		AkSoundEngine.LoadBank("symefen_race_01.bnk", AkSoundEngine.AK_DEFAULT_POOL_ID, out bankID);
 		wwiseListener = GameObject.Find("Wwise_Listener");
 		DontDestroyOnLoad(wwiseListener);
 		

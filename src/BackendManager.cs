@@ -704,7 +704,7 @@ public class BackendManager : MonoBehaviour {
       ENTRYChallenge row = t.GetComponent<ENTRYChallenge>();
       if (row != null && row.challenge != null)
       {
-        rows[(string)row.challenge.id] = row;
+        rows[row.challenge.id] = row;
       }
     }
 
@@ -729,10 +729,10 @@ public class BackendManager : MonoBehaviour {
       if (row.priority == 0)
       {
         toAct++;
-        if (nextExpire == 0 || (int)challenge.expireDate < nextExpire)
+        if (nextExpire == 0 || challenge.expireDate < nextExpire)
         {
           nextExpire = challenge.expireDate;
-          nextDuration = Mathf.Max(1, (int)challenge.expireDate - (int)challenge.updateDate);
+          nextDuration = Mathf.Max(1, challenge.expireDate - challenge.updateDate);
         }
       }
     }
@@ -859,7 +859,7 @@ public class BackendManager : MonoBehaviour {
 
     bool opponentKnown = !string.IsNullOrEmpty(local.idOpponent);
     Challenge challenge = this.ReadChallenge((Hashtable)answer["challenge"]);
-    int round = (int)local.currentRound - 1;
+    int round = local.currentRound - 1;
     if (round >= 0 && round < challenge.rounds.Count)
     {
       ChallengeRound raced = (ChallengeRound)challenge.rounds[round];

@@ -302,8 +302,7 @@ public class LogManager : MonoBehaviour {
 	/// </summary>
 	private string GetLogDate() {
 		System.DateTime myDateTime = System.DateTime.Now;
-		string sqlFormattedDate = myDateTime.Year.ToString("0000") + "-" + myDateTime.Month.ToString("00") + "-" + myDateTime.Day.ToString("00") + " " + myDateTime.Hour.ToString("00") + ":" + myDateTime.Minute.ToString("00") + ":" + myDateTime.Second.ToString("00");
-		return sqlFormattedDate;
+		return myDateTime.Year.ToString("0000") + "-" + myDateTime.Month.ToString("00") + "-" + myDateTime.Day.ToString("00") + " " + myDateTime.Hour.ToString("00") + ":" + myDateTime.Minute.ToString("00") + ":" + myDateTime.Second.ToString("00");
 	}
 
 	/// <summary>

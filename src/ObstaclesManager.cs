@@ -401,7 +401,7 @@ public class ObstaclesManager : MonoBehaviour {
 	/// called.
 	/// </summary>
 	private void SpawnObstacle(float percent, bool reverse) {
-		CarObstacle obs = ((GameObject)Instantiate(obstacleTemplate)).GetComponent<CarObstacle>();
+		CarObstacle obs = Instantiate(obstacleTemplate).GetComponent<CarObstacle>();
 		obs.canDrive = false;
 		obs.carModel = GetRandomTrafficModel();
 
@@ -432,7 +432,7 @@ public class ObstaclesManager : MonoBehaviour {
 	/// </summary>
 	private GameObject GetRandomTrafficModel() {
 		int index = Random.Range(0, availableGenericCars.Count);
-		GameObject option = (GameObject)Instantiate((GameObject)availableGenericCars[index]);
+		GameObject option = Instantiate((GameObject)availableGenericCars[index]);
 		availableGenericCars.RemoveAt(index);
 		return option;
 	}

@@ -151,7 +151,7 @@ public class PlaceElementsText : MonoBehaviour {
 					// Fixed scale from file units to scene units, e.g. x 10 becomes 68.11.
 					parsedPos *= 6.811f;
 
-					GameObject go = Instantiate(prefab) as GameObject;
+					GameObject go = Instantiate(prefab);
 					go.isStatic = true;
 					if (material != null) {
 						go.GetComponent<Renderer>().sharedMaterial = material;

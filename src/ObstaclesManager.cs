@@ -19,8 +19,8 @@ public class ObstaclesManager : MonoBehaviour {
 		obstacleTemplate = (GameObject)Resources.Load("Prefabs/Cars/Car_Obstacle");
 		// Every generic car prefab is a candidate model; each spawned obstacle takes one out of
 		// this list.
-		Object[] temp = Resources.LoadAll("Prefabs/Cars/Generic");
-		foreach(Object option in temp) {
+		Object[] genericCars = Resources.LoadAll("Prefabs/Cars/Generic");
+		foreach(Object option in genericCars) {
 			availableGenericCars.Add((GameObject)option);
 		}
 	}

@@ -19,8 +19,8 @@ public class ObstaclesManager : MonoBehaviour {
 		obstacleTemplate = (GameObject)Resources.Load("Prefabs/Cars/Car_Obstacle");
 		// Every generic car prefab is a candidate model; each spawned obstacle takes one out of
 		// this list.
-		Object[] temp = Resources.LoadAll("Prefabs/Cars/Generic");
-		foreach(Object option in temp) {
+		Object[] genericCars = Resources.LoadAll("Prefabs/Cars/Generic");
+		foreach(Object option in genericCars) {
 			availableGenericCars.Add((GameObject)option);
 		}
 	}
@@ -401,7 +401,7 @@ public class ObstaclesManager : MonoBehaviour {
 	/// called.
 	/// </summary>
 	private void SpawnObstacle(float percent, bool reverse) {
-		CarObstacle obs = ((GameObject)Instantiate(obstacleTemplate)).GetComponent<CarObstacle>();
+		CarObstacle obs = Instantiate(obstacleTemplate).GetComponent<CarObstacle>();
 		obs.canDrive = false;
 		obs.carModel = GetRandomTrafficModel();
 
@@ -432,7 +432,7 @@ public class ObstaclesManager : MonoBehaviour {
 	/// </summary>
 	private GameObject GetRandomTrafficModel() {
 		int index = Random.Range(0, availableGenericCars.Count);
-		GameObject option = (GameObject)Instantiate((GameObject)availableGenericCars[index]);
+		GameObject option = Instantiate((GameObject)availableGenericCars[index]);
 		availableGenericCars.RemoveAt(index);
 		return option;
 	}

@@ -102,28 +102,27 @@ public class SimulationSystem : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Appends "-min-average-max" to totalText. The names are swapped: worstLap holds the smallest
-	/// time and bestLap the largest.
+	/// Appends "-min-average-max" to totalText.
 	/// </summary>
 	void EndCurrentSimulation ()
 	{
-		float bestLap = 0;
-		float worstLap = Mathf.Infinity;
+		float maxLap = 0;
+		float minLap = Mathf.Infinity;
 		float allLaps = 0;
 		
 		foreach (float lap in times)
 		{
-			if (lap < worstLap)
-				worstLap = lap;
-			if (lap > bestLap)
-				bestLap = lap;
+			if (lap < minLap)
+				minLap = lap;
+			if (lap > maxLap)
+				maxLap = lap;
 			allLaps += lap;
 		}
 		
-		// With no arrivals times.Count is zero and the average becomes NaN, while worstLap stays
+		// With no arrivals times.Count is zero and the average becomes NaN, while minLap stays
 		// Infinity.
 		float avr = allLaps / times.Count;
-		totalText += "-" + worstLap.ToString("F3") + "-" + avr.ToString("F3") + "-" + bestLap.ToString("F3");
+		totalText += "-" + minLap.ToString("F3") + "-" + avr.ToString("F3") + "-" + maxLap.ToString("F3");
 
 		arrivedCars = 0;
 		times.Clear();

@@ -66,7 +66,7 @@ public class GhostBehavior : MonoBehaviour
     
     Vector3 nextPoint;
     Vector3 targetPosition;
-    Vector3 VY;
+    Vector3 smoothVelocity;
     
     //  INIT
     void Awake()
@@ -181,11 +181,11 @@ public class GhostBehavior : MonoBehaviour
     void AddPlayerMark()
     {
         // Create PlayerMark
-        GameObject Mark = (GameObject)Instantiate(Resources.Load("Prefabs/Cars/PlayerMark"));
-        playerMark = Mark.GetComponent<PlayerMark>();
+        GameObject mark = (GameObject)Instantiate(Resources.Load("Prefabs/Cars/PlayerMark"));
+        playerMark = mark.GetComponent<PlayerMark>();
         playerMark.heightFromCar = 2.5f;
-        Mark.transform.SetParent(transform);
-        Mark.transform.localPosition = new Vector3(-4.3f, 2.5f, 0f);
+        mark.transform.SetParent(transform);
+        mark.transform.localPosition = new Vector3(-4.3f, 2.5f, 0f);
     }
 
     // External call, called from lapManager.IndicationPanel
@@ -296,8 +296,8 @@ public class GhostBehavior : MonoBehaviour
                 }
 
                 alpha = Mathf.Clamp01(alpha);
-                Color targetAlpha = ghostMaterial.color;
-                ghostMaterial.color = new Color(targetAlpha.r, targetAlpha.g, targetAlpha.b, alpha);
+                Color currentColor = ghostMaterial.color;
+                ghostMaterial.color = new Color(currentColor.r, currentColor.g, currentColor.b, alpha);
 
                 // posCount moves by one per step, so this fires once, 100 steps before the end.
                 if (posCount == posList.Length - 100)
@@ -319,7 +319,7 @@ public class GhostBehavior : MonoBehaviour
 			transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(nextPoint - transform.position), 0.35f);
 			// Pitch and roll are dropped, so the ghost only turns about the vertical axis.
 			transform.localEulerAngles = new Vector3(0f, transform.localEulerAngles.y, 0f);		
-			transform.position = Vector3.SmoothDamp(transform.position, targetPosition, ref VY, 0.12f);
+			transform.position = Vector3.SmoothDamp(transform.position, targetPosition, ref smoothVelocity, 0.12f);
 
 		} else {
 			effects.SetActive(false);

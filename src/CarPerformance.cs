@@ -117,7 +117,7 @@ public class CarPerformance : MonoBehaviour
 					currentCar["setup_" + targetType] = (int) ((double) currentCar["setup_" + targetType]) - 1;
 					leftEnergy = 1;
                     GameManager.Instance.Log("An Energy bar has been depleted from part '" + targetType + "'.");
-					GoogleAnalyticsV4.instance.LogEvent("Energy", targetType.ToString(), GameManager.Instance.GetPlayerLevel().ToString(), (long)0);
+					GoogleAnalyticsV4.instance.LogEvent("Energy", targetType.ToString(), GameManager.Instance.GetPlayerLevel().ToString(), 0);
 				}
 				
 				currentCar["leftEnergy_" + targetType] = leftEnergy;

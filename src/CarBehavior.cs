@@ -375,11 +375,11 @@ public class CarBehavior : MonoBehaviour
 
 		if (!AI)
 		{
-			GameObject im = Instantiate ((GameObject)Resources.Load ("Prefabs/Cars/PlayerMark")) as GameObject;
-			im.transform.SetParent (carCollider.transform);
-			im.transform.localPosition = Vector3.zero;
+			GameObject markObject = Instantiate ((GameObject)Resources.Load ("Prefabs/Cars/PlayerMark")) as GameObject;
+			markObject.transform.SetParent (carCollider.transform);
+			markObject.transform.localPosition = Vector3.zero;
 
-			playerMark = im.GetComponent<PlayerMark> ();
+			playerMark = markObject.GetComponent<PlayerMark> ();
 
 			playerMark.heightFromCar = 4.5f;
 			playerMark.size = 5;
@@ -1317,46 +1317,46 @@ public class CarBehavior : MonoBehaviour
 			skidmarkEmitter.transform.SetParent (skidmarkGroup.transform);
 			
 			//Stop the emitter
-			CarSkidmark rend = skidmarkEmitter.GetComponent<CarSkidmark> ();
-			rend.trailParent = skidmarkGroup.transform;
-			rend.emit = false;
+			CarSkidmark oldSkidmark = skidmarkEmitter.GetComponent<CarSkidmark> ();
+			oldSkidmark.trailParent = skidmarkGroup.transform;
+			oldSkidmark.emit = false;
 			
 			//Put emitter at spawnpoint
 			GameObject instance = Instantiate (skidmarkEmitter);
 			instance.name = skidmarkEmitter.name;
 			
 			//Check quality
-			CarSkidmark rendScr = instance.GetComponent<CarSkidmark> ();
-			rendScr.emit = true;
+			CarSkidmark newSkidmark = instance.GetComponent<CarSkidmark> ();
+			newSkidmark.emit = true;
 			
 			// Higher quality levels keep marks longer with denser vertices. Other levels keep the
 			// copied values.
 			switch (QualitySettings.GetQualityLevel ())
 			{
 				case 4:
-					rendScr.lifeTime = 5;
-					rendScr.minVertexDistance = 1;
-					rendScr.maxVertexDistance = 2;
+					newSkidmark.lifeTime = 5;
+					newSkidmark.minVertexDistance = 1;
+					newSkidmark.maxVertexDistance = 2;
 					break;
 				case 3:
-					rendScr.lifeTime = 4;
-					rendScr.minVertexDistance = 1.25f;
-					rendScr.maxVertexDistance = 2.25f;
+					newSkidmark.lifeTime = 4;
+					newSkidmark.minVertexDistance = 1.25f;
+					newSkidmark.maxVertexDistance = 2.25f;
 					break;
 				case 2:
-					rendScr.lifeTime = 3;
-					rendScr.minVertexDistance = 1.5f;
-					rendScr.maxVertexDistance = 2.5f;
+					newSkidmark.lifeTime = 3;
+					newSkidmark.minVertexDistance = 1.5f;
+					newSkidmark.maxVertexDistance = 2.5f;
 					break;
 				case 1:
-					rendScr.lifeTime = 2;
-					rendScr.minVertexDistance = 1.75f;
-					rendScr.maxVertexDistance = 2.75f;
+					newSkidmark.lifeTime = 2;
+					newSkidmark.minVertexDistance = 1.75f;
+					newSkidmark.maxVertexDistance = 2.75f;
 					break;
 				case 0:
-					rendScr.lifeTime = 2;
-					rendScr.minVertexDistance = 2;
-					rendScr.maxVertexDistance = 3;
+					newSkidmark.lifeTime = 2;
+					newSkidmark.minVertexDistance = 2;
+					newSkidmark.maxVertexDistance = 3;
 					break;
 			}
 			
@@ -1646,7 +1646,7 @@ public class CarBehavior : MonoBehaviour
 		//inGame
 		if (coll.gameObject.layer == 12)
 		{
-			float temp = Time.unscaledTime;
+			float crossTime = Time.unscaledTime;
 			
 			if (isDemoAI)
 			{
@@ -1672,13 +1672,13 @@ public class CarBehavior : MonoBehaviour
 				// at most once per lap. It starts true, which lets the first crossing start lap 1.
 				halfTrackDone = false;
 				
-				lapTime = temp - lapStartTime - totalPauseTime;
+				lapTime = crossTime - lapStartTime - totalPauseTime;
 
 				// The crossing that starts lap 1 records no lap time. lapStartTime and
 				// totalPauseTime are set elsewhere before it.
 				if (currentLap > 0)
 				{
-					lapStartTime = temp;
+					lapStartTime = crossTime;
 					totalPauseTime = 0f;
 					
 					lapTimes.Add (lapTime);

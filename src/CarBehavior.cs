@@ -1692,7 +1692,7 @@ public class CarBehavior : MonoBehaviour
 
 					if (!AI)
 					{
-						if (GameManager.Instance.selectedTrack.trackLaps == 1)
+						if (GameManager.Instance.selectedTrack.trackLaps == ITEMTrack.TrackLaps.OneLapOneWay)
 						{
 							GameManager.Instance.guiElements.inGameView.UpdateLaps (1, 1, true);
 						}

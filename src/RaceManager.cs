@@ -806,7 +806,7 @@ public class RaceManager : MonoBehaviour
 
     void PrepareLapsInterface()
     {
-        if ((int)GameManager.Instance.selectedTrack.trackLaps == 1)
+        if ((int)GameManager.Instance.selectedTrack.trackLaps == ITEMTrack.TrackLaps.OneLapOneWay)
         {
             GameManager.Instance.guiElements.inGameView.UpdateLaps(1, 1, true);
         }
@@ -1089,7 +1089,7 @@ public class RaceManager : MonoBehaviour
         if (!GameManager.Instance.selectedTrack)
             return;
 
-        if ((int)GameManager.Instance.selectedTrack.trackLaps == 1)
+        if ((int)GameManager.Instance.selectedTrack.trackLaps == ITEMTrack.TrackLaps.OneLapOneWay)
         {
             // Single-lap tracks have no finish stage object.
             Destroy(transform.FindChild("FinishStage").gameObject);

@@ -115,12 +115,12 @@ public class RaceManager : MonoBehaviour
             carModelsTemp.RemoveAt(carSMindex);
 
             // randomize opponents
-            int playerIn = ObscuredPrefs.GetInt("user_selectedCar");
-            foreach (GameObject car2 in carModelsTemp)
+            int playerCarID = ObscuredPrefs.GetInt("user_selectedCar");
+            foreach (GameObject model in carModelsTemp)
             {
 
                 // skip if too different
-                Car c = car2.GetComponent<Car>();
+                Car c = model.GetComponent<Car>();
                 // Special and gift cars are never chosen as opponents.
                 if (c.category == Car.CATEGORY.Special)
                     continue;
@@ -128,9 +128,9 @@ public class RaceManager : MonoBehaviour
                     continue;
                 // Only cars whose ID lies strictly within 250 of the player's car ID can be
                 // opponents. For example, player 400 allows IDs 151 to 649.
-                if (int.Parse(c.ID) <= playerIn - 250 || int.Parse(c.ID) >= playerIn + 250)
+                if (int.Parse(c.ID) <= playerCarID - 250 || int.Parse(c.ID) >= playerCarID + 250)
                     continue;
-                carModels.Add(car2);
+                carModels.Add(model);
             }
 
             // amount of racers
@@ -262,21 +262,21 @@ public class RaceManager : MonoBehaviour
 
                         case 0:
                             // put malus on cpu fairly
-                            float numA = float.Parse(diffToRead.Split(","[0])[2], CultureInfo.InvariantCulture);
+                            float firstThreshold = float.Parse(diffToRead.Split(","[0])[2], CultureInfo.InvariantCulture);
                             // A malus goes on this AI when the player's roll is at or below that
                             // column's threshold. For example, a roll of 0.400 against a column
                             // value of 0.55 gives this AI a malus. Malus and non-malus AIs are
                             // numbered separately through malusIndex and goodIndex.
-                            if (victoryChance <= numA)
+                            if (victoryChance <= firstThreshold)
                             {
-                                GameManager.Instance.Log(racer.name + " has low victory chance (" + victoryChance.ToString("F3") + " out of " + numA + ").");
+                                GameManager.Instance.Log(racer.name + " has low victory chance (" + victoryChance.ToString("F3") + " out of " + firstThreshold + ").");
                                 cb.hasMalus = true;
                                 cb.AInumber = malusIndex;
                                 malusIndex++;
                             }
                             else
                             {
-                                GameManager.Instance.Log(racer.name + " has high victory chance (" + victoryChance.ToString("F3") + " out of " + numA + ").");
+                                GameManager.Instance.Log(racer.name + " has high victory chance (" + victoryChance.ToString("F3") + " out of " + firstThreshold + ").");
                                 cb.hasMalus = false;
                                 cb.AInumber = goodIndex;
                                 goodIndex++;
@@ -285,17 +285,17 @@ public class RaceManager : MonoBehaviour
 
                         case 1:
                             // put malus on cpu fairly
-                            float numB = float.Parse(diffToRead.Split(","[0])[1], CultureInfo.InvariantCulture);
-                            if (victoryChance <= numB)
+                            float secondThreshold = float.Parse(diffToRead.Split(","[0])[1], CultureInfo.InvariantCulture);
+                            if (victoryChance <= secondThreshold)
                             {
-                                GameManager.Instance.Log(racer.name + " has low victory chance (" + victoryChance.ToString("F3") + " out of " + numB + ").");
+                                GameManager.Instance.Log(racer.name + " has low victory chance (" + victoryChance.ToString("F3") + " out of " + secondThreshold + ").");
                                 cb.hasMalus = true;
                                 cb.AInumber = malusIndex;
                                 malusIndex++;
                             }
                             else
                             {
-                                GameManager.Instance.Log(racer.name + " has high victory chance (" + victoryChance.ToString("F3") + " out of " + numB + ").");
+                                GameManager.Instance.Log(racer.name + " has high victory chance (" + victoryChance.ToString("F3") + " out of " + secondThreshold + ").");
                                 cb.hasMalus = false;
                                 cb.AInumber = goodIndex;
                                 goodIndex++;
@@ -304,17 +304,17 @@ public class RaceManager : MonoBehaviour
 
                         case 2:
                             // put malus on cpu fairly
-                            float numC = float.Parse(diffToRead.Split(","[0])[0], CultureInfo.InvariantCulture);
-                            if (victoryChance <= numC)
+                            float thirdThreshold = float.Parse(diffToRead.Split(","[0])[0], CultureInfo.InvariantCulture);
+                            if (victoryChance <= thirdThreshold)
                             {
-                                GameManager.Instance.Log(racer.name + " has low victory chance (" + victoryChance.ToString("F3") + " out of " + numC + ").");
+                                GameManager.Instance.Log(racer.name + " has low victory chance (" + victoryChance.ToString("F3") + " out of " + thirdThreshold + ").");
                                 cb.hasMalus = true;
                                 cb.AInumber = malusIndex;
                                 malusIndex++;
                             }
                             else
                             {
-                                GameManager.Instance.Log(racer.name + " has high victory chance (" + victoryChance.ToString("F3") + " out of " + numC + ").");
+                                GameManager.Instance.Log(racer.name + " has high victory chance (" + victoryChance.ToString("F3") + " out of " + thirdThreshold + ").");
                                 cb.hasMalus = false;
                                 cb.AInumber = goodIndex;
                                 goodIndex++;
@@ -400,9 +400,9 @@ public class RaceManager : MonoBehaviour
             if (GameManager.Instance.selectedTrack.sceneryID == (ObscuredString)"100")
                 hasRain = true;
 
-            string model = (string)GameManager.Instance.selectedTrack.trackID;
+            string trackID = (string)GameManager.Instance.selectedTrack.trackID;
             bool firstPerson = false;
-            if (model == "107" || model == "208" || model == "209" || model == "210" || model == "302" || model == "510")
+            if (trackID == "107" || trackID == "208" || trackID == "209" || trackID == "210" || trackID == "302" || trackID == "510")
                 firstPerson = true;
 
             obstacleHandler = gameObject.AddComponent<ObstaclesManager>();
@@ -415,21 +415,22 @@ public class RaceManager : MonoBehaviour
             RemovePositions();
 
             // palette
-            int ID = 1;
+            int palette = 1;
             for (int i = 0; i < GameManager.Instance.guiElements.tournamentView.currentTournament.tracks.Length; i++)
             {
                 ObscuredString track = (ObscuredString)GameManager.Instance.guiElements.tournamentView.currentTournament.tracks[i];
                 if (track == GameManager.Instance.selectedTrack.trackID)
                 {
                     // Tournament palettes run from 1 to 4. A track not found in the tournament
-                    // keeps ID 1, which is summer. Any other value leaves the season unchanged.
-                    ID = GameManager.Instance.guiElements.tournamentView.currentTournament.palettes[i];
+                    // keeps palette 1, which is summer. Any other value leaves the season
+                    // unchanged.
+                    palette = GameManager.Instance.guiElements.tournamentView.currentTournament.palettes[i];
                     break;
                 }
             }
 
             LightingManager lmTO = GameObject.Find("LightingManager").GetComponent<LightingManager>();
-            switch (ID)
+            switch (palette)
             {
                 case 1:
                     lmTO.season = LightingManager.Season.Summer;
@@ -520,14 +521,14 @@ public class RaceManager : MonoBehaviour
             RemovePositions();
 
             // randomize models (no special cars)
-            foreach (GameObject car3 in carModelsTemp)
+            foreach (GameObject model in carModelsTemp)
             {
-                Car c = car3.GetComponent<Car>();
+                Car c = model.GetComponent<Car>();
                 if (c.category == Car.CATEGORY.Special)
                     continue;
                 if (c.gift)
                     continue;
-                carModels.Add(car3);
+                carModels.Add(model);
             }
 
             // randomize spline progress
@@ -867,11 +868,11 @@ public class RaceManager : MonoBehaviour
         string carSelected = ObscuredPrefs.GetInt("user_selectedCar").ToString();
         foreach (GameObject validCar in GameManager.Instance.availableCars)
         {
-            Car carS1 = validCar.GetComponent<Car>();
-            if (carS1.ID == (ObscuredString)carSelected)
+            Car car = validCar.GetComponent<Car>();
+            if (car.ID == (ObscuredString)carSelected)
             {
-                carName = (string)carS1.title;
-                carID = (string)carS1.ID;
+                carName = (string)car.title;
+                carID = (string)car.ID;
                 break;
             }
         }
@@ -904,7 +905,7 @@ public class RaceManager : MonoBehaviour
     {
 
         // start
-        float startCounter = Time.unscaledTime;
+        float startTime = Time.unscaledTime;
 
         // clear lists
         GameManager.Instance.finishGrid.Clear();
@@ -920,7 +921,7 @@ public class RaceManager : MonoBehaviour
             behavior.canDrive = true;
             // Every car shares the same unscaled start instant, so lap times are not affected by
             // time scaling.
-            behavior.lapStartTime = startCounter;
+            behavior.lapStartTime = startTime;
             if (!behavior.AI)
             {
                 behavior.canRecordGhost = true;
@@ -1371,8 +1372,8 @@ public class RaceManager : MonoBehaviour
                 float amount = 0f;
                 foreach (DictionaryEntry o in standings)
                 {
-                    Hashtable data2 = (Hashtable)o.Value;
-                    float recordedTime = float.Parse((string)data2["time"], CultureInfo.InvariantCulture);
+                    Hashtable data = (Hashtable)o.Value;
+                    float recordedTime = float.Parse((string)data["time"], CultureInfo.InvariantCulture);
                     if (recordedTime > 0f)
                     {
                         amount += recordedTime;

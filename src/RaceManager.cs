@@ -59,11 +59,11 @@ public class RaceManager : MonoBehaviour
             // get data from selected car
             Hashtable car = GameManager.Instance.GetSelectedCar();
             // The stored doubles are truncated to int before conversion.
-            float usageGrip = GameManager.Instance.ConvertUsageValue((int)(double)car["usage_grip"], (int)GameManager.Instance.resistance_grip);
-            float usageSusp = GameManager.Instance.ConvertUsageValue((int)(double)car["usage_susp"], (int)GameManager.Instance.resistance_susp);
-            float usageBrake = GameManager.Instance.ConvertUsageValue((int)(double)car["usage_brake"], (int)GameManager.Instance.resistance_brake);
-            float usageAccel = GameManager.Instance.ConvertUsageValue((int)(double)car["usage_accel"], (int)GameManager.Instance.resistance_accel);
-            float usageSpeed = GameManager.Instance.ConvertUsageValue((int)(double)car["usage_speed"], (int)GameManager.Instance.resistance_speed);
+            float usageGrip = GameManager.Instance.ConvertUsageValue((int)(double)car["usage_grip"], GameManager.Instance.resistance_grip);
+            float usageSusp = GameManager.Instance.ConvertUsageValue((int)(double)car["usage_susp"], GameManager.Instance.resistance_susp);
+            float usageBrake = GameManager.Instance.ConvertUsageValue((int)(double)car["usage_brake"], GameManager.Instance.resistance_brake);
+            float usageAccel = GameManager.Instance.ConvertUsageValue((int)(double)car["usage_accel"], GameManager.Instance.resistance_accel);
+            float usageSpeed = GameManager.Instance.ConvertUsageValue((int)(double)car["usage_speed"], GameManager.Instance.resistance_speed);
             // Car wear is the mean of the five converted usage values. For example, values 1, 1,
             // 0.5, 0.5 and 1 give 0.8.
             float carResistance = (usageSpeed + usageAccel + usageGrip + usageBrake + usageSusp) / 5f;
@@ -141,7 +141,7 @@ public class RaceManager : MonoBehaviour
             int amtOfMalusOpponents = 0;
 
             ObscuredInt currentUserStars = ObscuredPrefs.GetInt("user_stars");
-            ObscuredPrefs.SetInt("log_lastDiff", (int)currentUserStars);
+            ObscuredPrefs.SetInt("log_lastDiff", currentUserStars);
 
             // player chance of winning
             float victoryChance;
@@ -781,9 +781,7 @@ public class RaceManager : MonoBehaviour
         {
             if (title == obj.GetComponent<Car>().ID)
             {
-                GameObject ret;
-                ret = Instantiate(obj);
-                return ret;
+                return Instantiate(obj);
             }
         }
 
@@ -1202,8 +1200,8 @@ public class RaceManager : MonoBehaviour
 
             // PRIZES
             ObscuredInt coinsWon = 0;
-            ObscuredInt lastExperience = (ObscuredInt)ObscuredPrefs.GetInt("user_exp");
-            ObscuredInt levelExperience = (ObscuredInt)GameManager.Instance.GetCurrentLevelExperience();
+            ObscuredInt lastExperience = ObscuredPrefs.GetInt("user_exp");
+            ObscuredInt levelExperience = GameManager.Instance.GetCurrentLevelExperience();
             ObscuredBool leveledUp = false;
 
             switch (stars)
@@ -1288,8 +1286,8 @@ public class RaceManager : MonoBehaviour
             ObscuredPrefs.SetInt("log_totalRacesChallenge", ObscuredPrefs.GetInt("log_totalRacesChallenge") + 1);
 
             // PRIZES
-            ObscuredInt lastExperience = (ObscuredInt)ObscuredPrefs.GetInt("user_exp");
-            ObscuredInt levelExperience = (ObscuredInt)GameManager.Instance.GetCurrentLevelExperience();
+            ObscuredInt lastExperience = ObscuredPrefs.GetInt("user_exp");
+            ObscuredInt levelExperience = GameManager.Instance.GetCurrentLevelExperience();
             ObscuredBool leveledUp = GameManager.Instance.AddExperience(0.7f);
             // PRIZES
 
@@ -1326,12 +1324,12 @@ public class RaceManager : MonoBehaviour
                 GoogleAnalyticsV4.instance.LogEvent("Game Tournament", "Joined", "" + GameManager.Instance.guiElements.tournamentView.currentTournament.id, 0);
             }
 
-            ObscuredInt currentTimestamp = (ObscuredInt)TimeManager.Instance.GetTimestamp();
+            ObscuredInt currentTimestamp = TimeManager.Instance.GetTimestamp();
 
             ObscuredPrefs.SetInt("log_totalRacesTour", ObscuredPrefs.GetInt("log_totalRacesTour") + 1);
 
-            ObscuredInt lastExperience = (ObscuredInt)ObscuredPrefs.GetInt("user_exp");
-            ObscuredInt levelExperience = (ObscuredInt)GameManager.Instance.GetCurrentLevelExperience();
+            ObscuredInt lastExperience = ObscuredPrefs.GetInt("user_exp");
+            ObscuredInt levelExperience = GameManager.Instance.GetCurrentLevelExperience();
             ObscuredBool leveledUp = false;
 
             UpdateTourKMs(currentTimestamp);

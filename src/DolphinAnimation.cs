@@ -49,13 +49,13 @@ public class DolphinAnimation : MonoBehaviour {
 		var sin3 = Mathf.Sin((angle-120)*Mathf.Deg2Rad);
 		
 		// Each unit of sideways bend turns the front and back joints 10 degrees into the curve.
-		var up = nextPosition.x*10;
+		var bend = nextPosition.x*10;
 
-		joint_back.transform.localEulerAngles = new Vector3(0,180-up,sin1*10);
-		joint_back_tip.transform.localEulerAngles = new Vector3(0,180-up,-sin2*40);
+		joint_back.transform.localEulerAngles = new Vector3(0,180-bend,sin1*10);
+		joint_back_tip.transform.localEulerAngles = new Vector3(0,180-bend,-sin2*40);
 		
-		joint_front.transform.localEulerAngles = new Vector3(0,0+up,sin1*10);
-		joint_front_tip.transform.localEulerAngles = new Vector3(0,0+up,-sin2*20);
+		joint_front.transform.localEulerAngles = new Vector3(0,0+bend,sin1*10);
+		joint_front_tip.transform.localEulerAngles = new Vector3(0,0+bend,-sin2*20);
 		
 		joint_hip.transform.localPosition = new Vector3(0,-sin3/2,0);
 		joint_hip.transform.localEulerAngles = new Vector3(0,90,sin3*5);

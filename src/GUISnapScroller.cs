@@ -80,9 +80,10 @@ public class GUISnapScroller : MonoBehaviour
 			if (scrollToTarget)
 			{
 				// Eases a fixed 0.25 of the way each step toward the target's normalized position.
-				scroller.horizontalNormalizedPosition = Mathf.SmoothStep(scroller.horizontalNormalizedPosition, 1.0f / (max - 1) * target, 0.25f);
+				float targetPosition = 1.0f / (max - 1) * target;
+				scroller.horizontalNormalizedPosition = Mathf.SmoothStep(scroller.horizontalNormalizedPosition, targetPosition, 0.25f);
 				
-				if (scroller.horizontalNormalizedPosition > 1.0f / (max - 1) * target-0.001f && scroller.horizontalNormalizedPosition < 1.0f / (max - 1) * target+0.001f)
+				if (scroller.horizontalNormalizedPosition > targetPosition-0.001f && scroller.horizontalNormalizedPosition < targetPosition+0.001f)
 				{
 					scrollToTarget = false;
 				}
@@ -138,9 +139,10 @@ public class GUISnapScroller : MonoBehaviour
 			
 			if (scrollToTarget)
 			{
-				scroller.verticalNormalizedPosition = Mathf.SmoothStep(scroller.verticalNormalizedPosition, 1.0f / (max - 1) * target, 0.25f);
+				float targetPosition = 1.0f / (max - 1) * target;
+				scroller.verticalNormalizedPosition = Mathf.SmoothStep(scroller.verticalNormalizedPosition, targetPosition, 0.25f);
 				
-				if (scroller.verticalNormalizedPosition > 1.0f / (max - 1) * target-0.001f && scroller.verticalNormalizedPosition < 1.0f / (max - 1) * target+0.001f)
+				if (scroller.verticalNormalizedPosition > targetPosition-0.001f && scroller.verticalNormalizedPosition < targetPosition+0.001f)
 				{
 					scrollToTarget = false;
 				}
